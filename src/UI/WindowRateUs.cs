@@ -1,0 +1,28 @@
+using UnityEngine;
+using SecPlayerPrefs;
+
+namespace Telolet.UI
+{
+	public class WindowRateUs : WindowBase
+	{
+		public void Like()
+		{
+			Analytics.instance.LogEvent("Like Game");
+
+			// Liking stores 1 and opens the second rating popup.
+			SecurePlayerPrefs.SetInt("rate", 1);
+			WindowManager.instance.ShowWindow("rate_us_2");
+			Close();
+		}
+
+		public void NotReally()
+		{
+			Analytics.instance.LogEvent("Hate Game");
+
+			WindowManager.instance.ShowWindow("feedback");
+			// Disliking stores -1 and opens the feedback popup.
+			SecurePlayerPrefs.SetInt("rate", -1);
+			Close();
+		}
+	}
+}
