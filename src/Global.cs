@@ -437,7 +437,7 @@ namespace Telolet
             Analytics.instance.LogEvent("Game");
             Analytics.instance.LogEvent(TagCoin, result.coins.Decrypt());
             Analytics.instance.LogEvent(TagTelolet, "success", result.telolets.Decrypt());
-            Analytics.instance.LogEvent(TagTelolet, "failed", result.telolets.Decrypt());
+            Analytics.instance.LogEvent(TagTelolet, "failed", result.failedTelolets.Decrypt());
             Analytics.instance.LogEvent("Air Time", result.airTime.Decrypt());
             Analytics.instance.LogEvent("Side Wheelie", result.sideWheelie.Decrypt());
             Analytics.instance.LogEvent("Car Destroyed", result.carCrashed.Decrypt());

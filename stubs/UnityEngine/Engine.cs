@@ -63,7 +63,7 @@ namespace UnityEngine {
             Engine.builders.Clear();
             Engine.running = false;
             Engine.fixedTime = 0f;
-            Engine.pairs.Clear();
+            Physics.pairs.Clear();
             quit = false;
             Time.time = 0f;
             Time.timeScale = 1f;
@@ -110,13 +110,12 @@ namespace UnityEngine {
     internal static class Engine {
         internal static List<GameObject> sceneRoots = new List<GameObject>();
         internal static List<GameObject> keptRoots = new List<GameObject>();
-        internal static List<GameObject> assetRoots = new List<GameObject>();
+        internal static HashSet<GameObject> assetRoots = new HashSet<GameObject>();
         internal static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static List<Coroutine> coroutines = new List<Coroutine>();
         internal static List<Object> pendingDestroy = new List<Object>();
         internal static Dictionary<int, Action> builders = new Dictionary<int, Action>();
         internal static (int index, AsyncOperation op)? pendingLoad;
-        internal static Dictionary<(Object, Object), Collider> pairs = new Dictionary<(Object, Object), Collider>();
         internal static bool running;
         internal static bool building;
         internal static float fixedTime;
@@ -364,6 +363,9 @@ namespace UnityEngine {
         }
 
         static bool Copyable(Type type, object value) {
+            if (value is Delegate || typeof(Delegate).IsAssignableFrom(type)) {
+                return false;
+            }
             if (value == null || type.IsValueType || value is string || value is Object || value is Array) {
                 return true;
             }
@@ -371,36 +373,32 @@ namespace UnityEngine {
         }
 
         static object CopyValue(object value, Dictionary<Object, Object> map) {
-            if (value == null || value is string || value.GetType().IsPrimitive || value.GetType().IsEnum) {
+            Type type = value == null ? null : value.GetType();
+            if (value == null || value is string || type.IsPrimitive || type.IsEnum) {
                 return value;
             }
             if (value is Object o) {
                 return map.TryGetValue(o, out Object mapped) ? mapped : o;
             }
             if (value is Array array) {
-                Array result = Array.CreateInstance(array.GetType().GetElementType(), array.Length);
+                Array result = Array.CreateInstance(type.GetElementType(), array.Length);
                 for (int i = 0; i < array.Length; i++) {
                     result.SetValue(CopyValue(array.GetValue(i), map), i);
                 }
                 return result;
             }
-            if (value is IList list && value.GetType().IsGenericType) {
-                IList result = (IList)Activator.CreateInstance(value.GetType());
+            if (value is IList list && type.IsGenericType) {
+                IList result = (IList)Activator.CreateInstance(type);
                 foreach (object item in list) {
                     result.Add(CopyValue(item, map));
                 }
                 return result;
             }
-            if (value.GetType().IsValueType && !value.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Any(f => !f.FieldType.IsValueType)) {
+            if (type.IsValueType ? type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).All(f => f.FieldType.IsValueType) : !Copyable(type, value)) {
                 return value;
             }
-            if (!value.GetType().IsValueType && !value.GetType().IsDefined(typeof(SerializableAttribute), false)) {
-                return value;
-            }
-            object copy = RuntimeHelpers.GetUninitializedObject(value.GetType());
-            foreach (FieldInfo f in value.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
-                f.SetValue(copy, CopyValue(f.GetValue(value), map));
-            }
+            object copy = type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null ? RuntimeHelpers.GetUninitializedObject(type) : Activator.CreateInstance(type, true);
+            CopyFields(value, copy, map);
             return copy;
         }
 
@@ -477,7 +475,7 @@ namespace UnityEngine {
 
         internal static void Step(Coroutine c) {
             c.stamp = stamp;
-            Guard(() => {
+            try {
                 if (!c.routine.MoveNext()) {
                     c.done = true;
                     return;
@@ -486,9 +484,9 @@ namespace UnityEngine {
                 if (c.wait is WaitForSeconds w) {
                     c.resumeAt = Time.time + w.seconds;
                 }
-            });
-            if (c.wait is Exception) {
+            } catch (Exception e) {
                 c.done = true;
+                Debug.LogError(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace);
             }
         }
 
@@ -503,11 +501,7 @@ namespace UnityEngine {
                     continue;
                 }
                 if (ready(c)) {
-                    try {
-                        Step(c);
-                    } catch {
-                        c.done = true;
-                    }
+                    Step(c);
                 }
             }
             coroutines.RemoveAll(c => c.done);
@@ -554,7 +548,6 @@ namespace UnityEngine {
             Starts();
             int updateStamp = ++stamp;
             Each("Update");
-            stamp--;
             Resume(c => c.stamp < updateStamp && (c.wait is WaitForSeconds w ? Time.time >= c.resumeAt : !(c.wait is WaitForFixedUpdate || c.wait is WaitForEndOfFrame || (c.wait is AsyncOperation op && !op.isDone))));
             Each("LateUpdate");
             Resume(c => c.wait is WaitForEndOfFrame);

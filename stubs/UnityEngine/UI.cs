@@ -19,8 +19,9 @@ namespace UnityEngine.Events {
 
     [Serializable]
     public class UnityEvent {
-        // Persistent calls are fields, so Instantiate copies them with their targets remapped; runtime listeners are not copied.
-        private List<PersistentCall> persistentCalls = new List<PersistentCall>();
+        // Persistent calls are kept in a (non-private, so a subclass copy sees it) field: Instantiate copies them with their
+        // targets remapped. Runtime listeners are left out of copies.
+        internal List<PersistentCall> persistentCalls = new List<PersistentCall>();
         private UnityAction runtimeCalls;
 
         public void AddListener(UnityAction call) {
@@ -32,11 +33,11 @@ namespace UnityEngine.Events {
         }
 
         public void AddPersistentListener(Object target, string methodName, params object[] args) {
-            persistentCalls.Add(new PersistentCall { target = target, methodName = methodName, arguments = args ?? new object[0] });
+            (persistentCalls ??= new List<PersistentCall>()).Add(new PersistentCall { target = target, methodName = methodName, arguments = args ?? new object[0] });
         }
 
         public void Invoke() {
-            foreach (PersistentCall call in persistentCalls.ToArray()) {
+            foreach (PersistentCall call in persistentCalls?.ToArray() ?? new PersistentCall[0]) {
                 if (call.target != null) InvokePersistent(call);
             }
             runtimeCalls?.Invoke();
@@ -97,7 +98,9 @@ namespace UnityEngine.UI {
             if (gameObject.activeInHierarchy && enabled && interactable) onClick.Invoke();
         }
     }
+}
 
+namespace UnityEngine {
     public class CanvasGroup : Component {
         public float alpha = 1f;
     }

@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+
+namespace Five.Utility
+{
+	/// <summary>
+	/// Reuses objects: Get hands out an idle one (or a new one), Recycle takes it back.
+	/// </summary>
+	public class Pool<T>
+	{
+		private readonly Func<T> create;
+		private readonly Action<T> onGet;
+		private readonly Action<T> onRecycle;
+		private readonly Action<T> onDispose;
+		private readonly List<T> items = new List<T>();		// every item this pool made
+		private readonly Stack<T> idle = new Stack<T>();
+		private readonly HashSet<T> idleSet = new HashSet<T>();
+
+		public Pool(Func<T> create, Action<T> onGet, Action<T> onRecycle, Action<T> onDispose, int initialCount)
+		{
+			this.create = create;
+			this.onGet = onGet;
+			this.onRecycle = onRecycle;
+			this.onDispose = onDispose;
+
+			for (int i = 0; i < initialCount; i++) {
+				Recycle(Make());
+			}
+		}
+
+		private T Make()
+		{
+			T item = create();
+			items.Add(item);
+			return item;
+		}
+
+		public T Get()
+		{
+			T item = default(T);
+			bool found = false;
+			while (!found && idle.Count > 0) {
+				item = idle.Pop();
+				idleSet.Remove(item);
+				// An engine object destroyed while idle (e.g. with its scene) is dropped.
+				found = !(item is UnityEngine.Object o && o == null);
+				if (!found) {
+					items.Remove(item);
+				}
+			}
+			if (!found) {
+				item = Make();
+			}
+			onGet(item);
+			return item;
+		}
+
+		public void Recycle(T item)
+		{
+			// Recycling an idle item again would hand it out twice.
+			if (!idleSet.Add(item)) {
+				return;
+			}
+			onRecycle(item);
+			idle.Push(item);
+		}
+
+		public void Dispose()
+		{
+			foreach (T item in items) {
+				onDispose(item);
+			}
+			items.Clear();
+			idle.Clear();
+			idleSet.Clear();
+		}
+	}
+}
