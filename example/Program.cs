@@ -18,10 +18,12 @@ namespace Example
 
 		/// <summary>
 		/// Builds the assets, registers scenes 0 (preloader), 1 (menu) and 2 (game) and loads scene 0,
-		/// with the saved progress kept in dataPath.
+		/// with the saved progress kept in dataPath. Whatever ran before is cleared first, so a test can
+		/// quit and start again from the saved progress.
 		/// </summary>
 		public static void Start(string dataPath)
 		{
+			EngineHost.Reset();
 			BuildAssets();
 			EngineHost.RegisterScene(Telolet.Global.ScenePreloader, BuildPreloader);
 			EngineHost.RegisterScene(Telolet.Global.SceneMenu, BuildMenu);
@@ -44,7 +46,7 @@ namespace Example
 			}
 			switch (words[0] + " " + words.Length) {
 				case "wait 2":
-					Frames(Mathf.RoundToInt(float.Parse(words[1], CultureInfo.InvariantCulture) * 60f));
+					Frames(Mathf.RoundToInt(Number(words[1]) * 60f));
 					break;
 				case "tap 2":
 					EngineHost.SetMouse(true, centre);
@@ -55,7 +57,7 @@ namespace Example
 					Frames(1);
 					break;
 				case "drag 3":
-					float pixels = float.Parse(words[2], CultureInfo.InvariantCulture);
+					float pixels = Number(words[2]);
 					EngineHost.SetMouse(true, centre);
 					EngineHost.PointerDown(target);
 					Frames(1);
@@ -102,6 +104,12 @@ namespace Example
 			return "";
 		}
 
+		static float Number(string word)
+		{
+			float value;
+			return float.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : 0f;
+		}
+
 		static void Frames(int count)
 		{
 			for (int i = 0; i < count && !EngineHost.quit; i++) {
@@ -120,7 +128,7 @@ namespace Example
 
 		/// <summary>
 		/// Each active Text (name: text), Image (name: sprite, and how full where it is a bar) and Button
-		/// (name), in hierarchy order.
+		/// (name, and whether it is disabled), in hierarchy order.
 		/// </summary>
 		static string ScreenText()
 		{
@@ -137,8 +145,9 @@ namespace Example
 				if (image != null && image.enabled) {
 					lines.Add(go.name + ": " + (image.sprite != null ? image.sprite.name : "-") + (image.fillAmount < 1f ? " (" + image.fillAmount.ToString("F2", CultureInfo.InvariantCulture) + " full)" : ""));
 				}
-				if (go.GetComponent<Button>() != null) {
-					lines.Add(go.name);
+				Button button = go.GetComponent<Button>();
+				if (button != null) {
+					lines.Add(go.name + (button.interactable ? "" : " (disabled)"));
 				}
 			}
 			return string.Join(Environment.NewLine, lines);

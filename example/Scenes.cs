@@ -138,9 +138,9 @@ namespace Example
 			shopData = ScriptableObject.CreateInstance<ShopData>();
 			shopData.name = "ShopData";
 			shopData.bus = new[] {
-				Bus("bus_1", "Classic", 0, false, new Color(1f, 0.8f, 0.2f)),
-				Bus("bus_2", "Double Decker", 500, false, new Color(0.9f, 0.2f, 0.2f)),
-				Bus("bus_3", "Party Bus", 0, true, new Color(0.3f, 0.5f, 1f))
+				Bus("bus_1", "Classic", 0, false, new Color(1f, 0.8f, 0.2f), 3, 5, 2, 8, 2, 8, 4, 10),
+				Bus("bus_2", "Double Decker", 500, false, new Color(0.9f, 0.2f, 0.2f), 6, 12, 5, 12, 6, 14, 6, 14),
+				Bus("bus_3", "Party Bus", 0, true, new Color(0.3f, 0.5f, 1f), 4, 10, 6, 10, 4, 10, 5, 12)
 			};
 			shopData.busList = Array.ConvertAll(shopData.bus, b => b.id);
 
@@ -165,7 +165,7 @@ namespace Example
 			GameAssets();
 		}
 
-		static ShopData.Bus Bus(string id, string name, int price, bool shareToUnlock, Color color)
+		static ShopData.Bus Bus(string id, string name, int price, bool shareToUnlock, Color color, params int[] stat)
 		{
 			GameObject bus = EngineHost.Prefab(id);
 			MeshRenderer body = Add<MeshRenderer>("body", bus.transform);
@@ -181,8 +181,8 @@ namespace Example
 			}
 			return new ShopData.Bus {
 				id = id, name = name, prefab = bus.transform, soundTelolet = Clip("telolet_" + id),
-				engine = 3, maxEngine = 5, steering = 2, maxSteering = 8,
-				suspension = 2, maxSuspension = 8, chasis = 4, maxChasis = 10,
+				engine = stat[0], maxEngine = stat[1], steering = stat[2], maxSteering = stat[3],
+				suspension = stat[4], maxSuspension = stat[5], chasis = stat[6], maxChasis = stat[7],
 				price = price, shareToUnlock = shareToUnlock
 			};
 		}
@@ -241,8 +241,9 @@ namespace Example
 			alerts = Pool<GameController.AlertDescriptor, Alert>(Fill(Pooled<Alert>("alert")));
 			popupCoins = Pool<GameController.PopupCoinDescriptor, PopupCoin>(Pooled<PopupCoin>(Global.PopupCoin1), Pooled<PopupCoin>(Global.PopupCoin20));
 
-			ShadowProjector projector = Fill(Pooled<ShadowProjector>(Global.AIShadowProjId));
+			ShadowProjector projector = Pooled<ShadowProjector>(Global.AIShadowProjId);
 			projector.drawer = projector.gameObject.AddComponent<DrawTargetObject>();
+			Fill(projector, null, "target");
 			projector.offset = new Vector3(0f, 5f, 0f);
 			projector.rotation = new Vector3(90f, 0f, 0f);
 			projectors = Pool<GameController.ShadowProjectorDescriptor, ShadowProjector>(projector);
@@ -302,7 +303,8 @@ namespace Example
 			SceneLoader loader = Add<SceneLoader>("SceneLoader");
 			loader.canvasGroup = loader.gameObject.AddComponent<CanvasGroup>();
 			loader.canvasGroup.alpha = 0f;
-			loader.bar = Fill(Add<Bar>("Bar", loader.transform));
+			loader.bar = Add<Bar>("Bar", loader.transform);
+			loader.bar.fill = loader.bar.gameObject.AddComponent<Image>();
 			loader.bar.color = Color.white;
 
 			Add<Canvas>("Canvas");
@@ -338,9 +340,11 @@ namespace Example
 			shop.display = display;
 			shop.columnUpgrade = Add<RectTransform>("columnUpgrade", shop.transform);
 			foreach (string stat in stats) {
-				Bar bar = Fill(Add<Bar>("bar" + stat, shop.transform));
+				Bar bar = Add<Bar>("bar" + stat, shop.transform);
+				bar.fill = bar.gameObject.AddComponent<Image>();
 				bar.color = Color.white;
-				BarMaxLevel max = Fill(Add<BarMaxLevel>("barMax" + stat, shop.transform));
+				BarMaxLevel max = Add<BarMaxLevel>("barMax" + stat, shop.transform);
+				max.fill = max.gameObject.AddComponent<Image>();
 				max.bar = bar;
 				Set(shop, "bar" + stat, bar);
 				Set(shop, "barMax" + stat, max);
@@ -401,7 +405,6 @@ namespace Example
 			playerCamera.tag = "MainCamera";
 			playerCamera.player = player;
 			playerCamera.offset = new Vector3(0f, 4f, -9f);
-			playerCamera.factor = 0.1f;
 			playerCamera.curvedCamera = playerCamera.gameObject.AddComponent<CurvedCamera>();
 			playerCamera.curvedCamera.camera = playerCamera.gameObject.AddComponent<Camera>();
 			playerCamera.curvedCamera.preCullFOV = 90f;
@@ -425,7 +428,7 @@ namespace Example
 			gc.themes = themes;
 
 			Transform canvas = Add<Canvas>("Canvas").transform;
-			Fill(gc, canvas, "windowTutorialTelolet");
+			Fill(gc, canvas, "windowTutorialTelolet", "textItemCount");
 			gc.textCoin.text = gc.textScore.text = gc.textSpeed.text = "0";
 			On(gc.buttonMute, gc, "Mute");
 			On(gc.buttonUnmute, gc, "Unmute");
@@ -447,6 +450,7 @@ namespace Example
 
 			FeverBar feverBar = gc.feverBar = Add<FeverBar>("FeverBar", canvas);
 			feverBar.controller = gc;
+			feverBar.fill = feverBar.gameObject.AddComponent<Image>();
 			Fill(feverBar);
 			CollectedStars stars = feverBar.collectedStars = Add<CollectedStars>("CollectedStars", feverBar.transform);
 			stars.destination = feverBar.fill.transform;

@@ -43,15 +43,11 @@ namespace Telolet
             if (ragdoll)
                 return;
             ragdoll = true;
-            if (controller != null)
-                controller.gameResult.carCrashed.Add(1);
+            controller.gameResult.carCrashed.Add(1);
         }
 
         void FixedUpdate()
         {
-            if (controller == null)
-                return;
-
             if (!ragdoll)
             {
                 body.velocity = velocity;
@@ -74,7 +70,7 @@ namespace Telolet
 
         void OnCollisionEnter(Collision collision)
         {
-            if (collision.gameObject != null && collision.gameObject.CompareTag(Global.TagInvincible))
+            if (collision.gameObject.CompareTag(Global.TagInvincible))
             {
                 Eliminate();
             }

@@ -14,7 +14,6 @@ namespace Five.Utility
 		private readonly Action<T> onDispose;
 		private readonly List<T> items = new List<T>();		// every item this pool made
 		private readonly Stack<T> idle = new Stack<T>();
-		private readonly HashSet<T> idleSet = new HashSet<T>();
 
 		public Pool(Func<T> create, Action<T> onGet, Action<T> onRecycle, Action<T> onDispose, int initialCount)
 		{
@@ -24,32 +23,20 @@ namespace Five.Utility
 			this.onDispose = onDispose;
 
 			for (int i = 0; i < initialCount; i++) {
-				Recycle(Make());
+				T item = create();
+				items.Add(item);
+				Recycle(item);
 			}
-		}
-
-		private T Make()
-		{
-			T item = create();
-			items.Add(item);
-			return item;
 		}
 
 		public T Get()
 		{
-			T item = default(T);
-			bool found = false;
-			while (!found && idle.Count > 0) {
+			T item;
+			if (idle.Count > 0) {
 				item = idle.Pop();
-				idleSet.Remove(item);
-				// An engine object destroyed while idle (e.g. with its scene) is dropped.
-				found = !(item is UnityEngine.Object o && o == null);
-				if (!found) {
-					items.Remove(item);
-				}
-			}
-			if (!found) {
-				item = Make();
+			} else {
+				item = create();
+				items.Add(item);
 			}
 			onGet(item);
 			return item;
@@ -57,10 +44,6 @@ namespace Five.Utility
 
 		public void Recycle(T item)
 		{
-			// Recycling an idle item again would hand it out twice.
-			if (!idleSet.Add(item)) {
-				return;
-			}
 			onRecycle(item);
 			idle.Push(item);
 		}
@@ -72,7 +55,6 @@ namespace Five.Utility
 			}
 			items.Clear();
 			idle.Clear();
-			idleSet.Clear();
 		}
 	}
 }

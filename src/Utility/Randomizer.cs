@@ -20,33 +20,20 @@ namespace Five.Utility
 		public void AddItem(Item item)
 		{
 			items.Add(item);
-			totalWeight += Mathf.Max(0f, item.weight);
+			totalWeight += item.weight;
 		}
 
 		public T Get()
 		{
-			if (items.Count == 0) {
-				return default(T);
-			}
-			// With no positive weight every item is equally likely.
-			if (totalWeight <= 0f) {
-				return items[Random.Range(0, items.Count)].data;
-			}
-
 			float pick = Random.Range(0f, totalWeight);
-			Item last = null;
 			foreach (Item item in items) {
-				if (item.weight <= 0f) {
-					continue;
-				}
 				if (pick < item.weight) {
 					return item.data;
 				}
 				pick -= item.weight;
-				last = item;
 			}
 			// pick can equal the total (Random.Range is inclusive).
-			return last.data;
+			return items[items.Count - 1].data;
 		}
 	}
 }
