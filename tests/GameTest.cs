@@ -4,8 +4,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Example;
 using Telolet;
+using Telolet.UI;
 using UnityEngine;
 using Xunit;
 
@@ -74,6 +76,45 @@ public abstract class GameTest : IDisposable
 		Shop();
 		Run("tap buttonUnlock", "tap Close", "tap buttonPlay", "wait 6");
 		return Get<GameController>();
+	}
+
+	// Wrecks the bus and waits for the wreck to settle (about 8 s) and the revive window or the results to
+	// follow. No solver here to roll the bus over: it is turned upside down by hand, which the game's own
+	// Player.Update turns into a wreck.
+	protected void Crash()
+	{
+		Get<GameController>().player.transform.rotation = Quaternion.Euler(0, 0, 180);
+		Run("wait 12");
+	}
+
+	// Runs the game 0.05 s at a time until the condition holds (true) or the seconds run out (false).
+	protected bool Until(Func<bool> condition, float seconds)
+	{
+		for (float t = 0f; t < seconds; t += 0.05f) {
+			if (condition()) {
+				return true;
+			}
+			Run("wait 0.05");
+		}
+		return condition();
+	}
+
+	// A telolet zone at the bus at once (test shortcut): zeroes the game's countdown to the next zone,
+	// then moves the zone it lays ~300 ahead back onto the bus.
+	protected TeloletArea Zone(GameController game)
+	{
+		typeof(GameController).GetField("nextTelolet", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game, 0f);
+		TeloletArea area = null;
+		Until(() => (area = UnityEngine.Object.FindObjectsOfType<TeloletArea>().LastOrDefault(a => !a.isFinished)) != null, 2);
+		area.transform.position = game.player.transform.position - Vector3.forward;
+		Run("wait 0.5");
+		return area;
+	}
+
+	// The signs the open telolet panel asks for, in order (its private list).
+	protected static List<int> Signs(GameController game)
+	{
+		return new List<int>((List<int>)typeof(PanelTelolet).GetField("signs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.panelTelolet));
 	}
 
 	public void Dispose()
