@@ -556,7 +556,6 @@ namespace UnityEngine {
             }
             pendingDestroy.Clear();
             behaviours.RemoveAll(mb => mb.destroyed);
-            Time.frameCount++;
         }
 
         static bool quitOrStopped {
@@ -569,7 +568,6 @@ namespace UnityEngine {
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float time { get; internal set; }
         public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; internal set; }
     }
 
     public enum KeyCode {
@@ -594,10 +592,6 @@ namespace UnityEngine {
 
         public static bool GetMouseButtonUp(int button) {
             return button == 0 && up;
-        }
-
-        public static bool GetMouseButton(int button) {
-            return button == 0 && pressed;
         }
 
         public static bool GetKeyDown(KeyCode key) {
@@ -646,10 +640,6 @@ namespace UnityEngine {
             EngineHost.log(message == null ? "Null" : message.ToString());
         }
 
-        public static void LogWarning(object message) {
-            Log("Warning: " + message);
-        }
-
         public static void LogError(object message) {
             Log("Error: " + message);
         }
@@ -673,10 +663,6 @@ namespace UnityEngine {
 
         public static void SetString(string key, string value) {
             values[key] = value;
-        }
-
-        public static void DeleteKey(string key) {
-            values.Remove(key);
         }
 
         public static void Save() {

@@ -39,10 +39,6 @@ namespace UnityEngine {
             return base.GetHashCode();
         }
 
-        public override string ToString() {
-            return name + " (" + GetType().Name + ")";
-        }
-
         public static void Destroy(Object o) {
             if (o != null) {
                 Engine.pendingDestroy.Add(o);
@@ -312,7 +308,6 @@ namespace UnityEngine {
         }
 
         public Vector3 up { get { return rotation * Vector3.up; } }
-        public Vector3 forward { get { return rotation * Vector3.forward; } }
         public Vector3 right { get { return rotation * Vector3.right; } }
 
         public void Rotate(Vector3 eulers) {
@@ -328,10 +323,6 @@ namespace UnityEngine {
             Vector3 p = parentRef == null ? point : parentRef.InverseTransformPoint(point);
             p = Quaternion.Inverse(_localRotation) * (p - _localPosition);
             return new Vector3(p.x / _localScale.x, p.y / _localScale.y, p.z / _localScale.z);
-        }
-
-        public Vector3 TransformDirection(Vector3 direction) {
-            return rotation * direction;
         }
 
         public void SetParent(Transform p) {

@@ -32,7 +32,6 @@ namespace UnityEngine {
         public float drag;
         public float angularDrag = 0.05f;
         public bool useGravity = true;
-        public bool isKinematic;
         public RigidbodyConstraints constraints;
         public CollisionDetectionMode collisionDetectionMode;
 
@@ -91,7 +90,6 @@ namespace UnityEngine {
 
     public struct WheelHit {
         public float sidewaysSlip;
-        public float forwardSlip;
     }
 
     public class WheelCollider : Collider {
@@ -107,7 +105,6 @@ namespace UnityEngine {
             Rigidbody body = attachedRigidbody;
             Vector3 v = body == null ? Vector3.zero : body.velocity;
             hit.sidewaysSlip = Vector3.Dot(v, transform.right) / Mathf.Max(1f, v.magnitude);
-            hit.forwardSlip = 0f;
             return true;
         }
     }
@@ -115,19 +112,11 @@ namespace UnityEngine {
     public class Collision {
         public GameObject gameObject;
         public Collider collider;
-        public Rigidbody rigidbody;
         public Vector3 impulse;
-        public Vector3 relativeVelocity;
     }
 
     public struct RaycastHit {
         public Collider collider;
-        public Vector3 point;
-        public float distance;
-
-        public Transform transform {
-            get { return collider.transform; }
-        }
     }
 
     public struct LayerMask {
@@ -183,7 +172,7 @@ namespace UnityEngine {
                 }
                 if (!miss && near < best) {
                     best = near;
-                    hit = new RaycastHit { collider = box, distance = near, point = ray.GetPoint(near) };
+                    hit = new RaycastHit { collider = box };
                 }
             }
             return hit.collider != null;
@@ -196,9 +185,6 @@ namespace UnityEngine {
         internal static void Step(float dt) {
             List<Rigidbody> bodies = Engine.LiveObjects().Where(go => go.activeInHierarchy).SelectMany(go => go.components.OfType<Rigidbody>()).ToList();
             foreach (Rigidbody body in bodies) {
-                if (body.isKinematic) {
-                    continue;
-                }
                 body.velocity = body.velocity * Mathf.Max(0f, 1f - body.drag * dt);
                 body.angularVelocity = body.angularVelocity * Mathf.Max(0f, 1f - body.angularDrag * dt);
                 RigidbodyConstraints c = body.constraints;
@@ -285,8 +271,8 @@ namespace UnityEngine {
             Rigidbody rb = b.attachedRigidbody;
             Vector3 relative = (ra == null ? Vector3.zero : ra.velocity) - (rb == null ? Vector3.zero : rb.velocity);
             float mass = ra == null ? rb.mass : rb == null ? ra.mass : ra.mass * rb.mass / (ra.mass + rb.mass);
-            Engine.SendMessage(ra == null ? a.gameObject : ra.gameObject, message, new Collision { gameObject = b.gameObject, collider = b, rigidbody = rb, impulse = relative * mass, relativeVelocity = relative });
-            Engine.SendMessage(rb == null ? b.gameObject : rb.gameObject, message, new Collision { gameObject = a.gameObject, collider = a, rigidbody = ra, impulse = relative * -mass, relativeVelocity = relative * -1f });
+            Engine.SendMessage(ra == null ? a.gameObject : ra.gameObject, message, new Collision { gameObject = b.gameObject, collider = b, impulse = relative * mass });
+            Engine.SendMessage(rb == null ? b.gameObject : rb.gameObject, message, new Collision { gameObject = a.gameObject, collider = a, impulse = relative * -mass });
         }
     }
 }
