@@ -1,4 +1,4 @@
-// One test a job (jobs 1–12 of /work/shared/jobs.md), each run from the start through the host's scenes
+// One test a job (jobs 1–12 of shared/jobs.md), each run from the start through the host's scenes
 // and typed commands, reading the game's own state, screen and log.
 using System.Collections.Generic;
 using System.Linq;
