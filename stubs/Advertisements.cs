@@ -21,11 +21,6 @@ namespace UnityEngine.Advertisements {
                 Object.DontDestroyOnLoad(go);
                 runner = go.AddComponent<AdRunner>();
             }
-            if (runner.showing != null) {
-                Debug.Log("Ad: " + placementId + " not shown, another ad is showing");
-                options?.resultCallback?.Invoke(ShowResult.Failed);
-                return;
-            }
             Debug.Log("Ad: shows " + placementId);
             runner.showing = options ?? new ShowOptions();
             runner.result = result;

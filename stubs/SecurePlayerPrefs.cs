@@ -18,8 +18,7 @@ namespace SecPlayerPrefs {
             using Aes aes = Aes.Create();
             aes.Key = key;
             aes.GenerateIV();
-            // The plain text carries the key name, so a value copied under another key does not read.
-            byte[] plain = Encoding.UTF8.GetBytes(name + "\n" + (value ?? ""));
+            byte[] plain = Encoding.UTF8.GetBytes(value);
             byte[] cipher = aes.EncryptCbc(plain, aes.IV);
             byte[] data = new byte[aes.IV.Length + cipher.Length];
             aes.IV.CopyTo(data, 0);
@@ -31,15 +30,10 @@ namespace SecPlayerPrefs {
             string stored = PlayerPrefs.GetString(Name(name), "");
             if (string.IsNullOrEmpty(stored))
                 return "";
-            try {
-                byte[] data = Convert.FromBase64String(stored);
-                using Aes aes = Aes.Create();
-                aes.Key = key;
-                string plain = Encoding.UTF8.GetString(aes.DecryptCbc(data.AsSpan(16), data.AsSpan(0, 16)));
-                return plain.StartsWith(name + "\n", StringComparison.Ordinal) ? plain.Substring(name.Length + 1) : "";
-            } catch (Exception e) when (e is FormatException || e is CryptographicException || e is ArgumentException) {
-                return "";
-            }
+            byte[] data = Convert.FromBase64String(stored);
+            using Aes aes = Aes.Create();
+            aes.Key = key;
+            return Encoding.UTF8.GetString(aes.DecryptCbc(data.AsSpan(16), data.AsSpan(0, 16)));
         }
 
         public static void SetInt(string name, int value) => SetString(name, value.ToString(System.Globalization.CultureInfo.InvariantCulture));

@@ -30,9 +30,7 @@ namespace Telolet.UI
 		public void UpdateContent(float delta)
 		{
 			total += delta;
-			if (textValue != null) {
-				textValue.text = total.ToString("F2") + "s";
-			}
+			textValue.text = total.ToString("F2") + "s";
 		}
 
 		void Update()
