@@ -126,5 +126,10 @@ public class RulesATests : GameTest
 		Assert.Equal(2, result.failedTelolets.Decrypt());
 		Assert.Single(log, "Sound: telolet_bus_1");
 		Assert.Equal(2, log.Count(l => l == "Sound: soundTeloletFailed"));
+
+		// The finished run logs each count under its own name.
+		game.Quit();
+		Assert.True(Logged("Analytics: event Telolet / success / 1"));
+		Assert.True(Logged("Analytics: event Telolet / failed / 2"));
 	}
 }
