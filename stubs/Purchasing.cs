@@ -39,7 +39,6 @@ namespace UnityEngine.Purchasing {
 
     public class ProductDefinition {
         public string id;
-        public ProductType type;
     }
     public class ProductMetadata { public string localizedPriceString; }
     public class Product {
@@ -51,7 +50,6 @@ namespace UnityEngine.Purchasing {
     public class ProductCollection {
         readonly List<Product> list;
         public ProductCollection(List<Product> list) { this.list = list; }
-        public Product[] all => list.ToArray();
         public Product WithID(string id) => list.Find(p => p.definition.id == id);
     }
     public class PurchaseEventArgs {
@@ -72,7 +70,7 @@ namespace UnityEngine.Purchasing {
         public ConfigurationBuilder AddProduct(string id, ProductType type, IDs storeIDs) {
             string[] prices = { "$0.99", "$2.99", "$4.99", "$9.99", "$19.99" };
             products.Add(new Product {
-                definition = new ProductDefinition { id = id, type = type },
+                definition = new ProductDefinition { id = id },
                 metadata = new ProductMetadata { localizedPriceString = prices[products.Count % prices.Length] },
                 availableToPurchase = true
             });
