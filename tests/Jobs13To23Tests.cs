@@ -1,5 +1,6 @@
 // One test a job, 13 to 23 (shared/jobs.md), each run from the start through the host's scenes and commands.
 using System.IO;
+using System.Linq;
 using Example;
 using Five.Audio;
 using SecPlayerPrefs;
@@ -52,8 +53,14 @@ public class Jobs13To23Tests : GameTest
 		Run("tap OnClick", "tap buttonMute", "wait 0.1");
 		Assert.True(AudioManager.instance.IsMute());
 		Assert.Contains("buttonUnmute", Run("screen"));
+		int heard = log.Count;
+		Run("swipe left", "swipe up", "wait 0.5");
+		Assert.DoesNotContain(log.Skip(heard), line => line.Contains("Sound:"));
 		Run("tap buttonUnmute", "wait 0.1");
 		Assert.False(AudioManager.instance.IsMute());
+		heard = log.Count;
+		Run("swipe right", "wait 0.5");
+		Assert.Contains(log.Skip(heard), line => line.Contains("Sound:"));
 	}
 
 	[Fact]

@@ -38,21 +38,20 @@ namespace Five.Audio
 			effectSource.PlayOneShot(clip);
 		}
 
+		// The listener's volume silences every source, those of the bus and of later scenes too.
 		public void Mute()
 		{
-			musicSource.mute = true;
-			effectSource.mute = true;
+			AudioListener.volume = 0f;
 		}
 
 		public void Unmute()
 		{
-			musicSource.mute = false;
-			effectSource.mute = false;
+			AudioListener.volume = 1f;
 		}
 
 		public bool IsMute()
 		{
-			return musicSource.mute;
+			return AudioListener.volume == 0f;
 		}
 	}
 }

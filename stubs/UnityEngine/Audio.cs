@@ -2,10 +2,13 @@
 namespace UnityEngine {
     public class AudioClip : Object { }
 
+    public static class AudioListener {
+        public static float volume = 1f;
+    }
+
     public class AudioSource : Behaviour {
         public AudioClip clip;
         public float volume = 1f;
-        public bool mute;
         public bool loop;
         private bool playing;
 
@@ -16,12 +19,12 @@ namespace UnityEngine {
         public void Play() {
             if (!CanPlay || clip == null) return;
             playing = true;
-            if (!mute) Debug.Log("Sound: " + clip.name);
+            if (AudioListener.volume > 0f) Debug.Log("Sound: " + clip.name);
         }
 
         public void PlayOneShot(AudioClip oneShot) {
             if (!CanPlay || oneShot == null) return;
-            if (!mute) Debug.Log("Sound: " + oneShot.name);
+            if (AudioListener.volume > 0f) Debug.Log("Sound: " + oneShot.name);
         }
 
         public void Stop() {

@@ -68,6 +68,7 @@ namespace UnityEngine {
             Time.time = 0f;
             Time.timeScale = 1f;
             Time.deltaTime = 0f;
+            AudioListener.volume = 1f;
             Input.Reset();
             PlayerPrefs.values.Clear();
         }
