@@ -30,7 +30,6 @@ namespace GooglePlayGames {
         public static PlayGamesPlatform Instance => instance ??= new PlayGamesPlatform();
 
         readonly LocalUser user = new LocalUser();
-        public readonly Dictionary<string, int> increments = new Dictionary<string, int>();
         public readonly Dictionary<string, double> progress = new Dictionary<string, double>();
         public readonly Dictionary<string, long> scores = new Dictionary<string, long>();
 
@@ -50,7 +49,6 @@ namespace GooglePlayGames {
         }
 
         public void IncrementAchievement(string id, int steps, Action<bool> callback) {
-            if (user.authenticated) increments[id] = (increments.TryGetValue(id, out int s) ? s : 0) + steps;
             Report("increment " + id + " by " + steps, callback);
         }
 

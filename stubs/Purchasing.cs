@@ -7,12 +7,9 @@ using System.Text;
 using UnityEngine.Purchasing.Security;
 
 namespace UnityEngine.Purchasing {
-    public enum ProductType { Consumable, NonConsumable, Subscription }
-    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
-    public enum PurchaseFailureReason {
-        PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid,
-        UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown
-    }
+    public enum ProductType { Consumable }
+    public enum InitializationFailureReason { }
+    public enum PurchaseFailureReason { Unknown, ExistingPurchasePending, PaymentDeclined, ProductUnavailable, SignatureInvalid }
     public enum PurchaseProcessingResult { Complete, Pending }
 
     public interface IStoreListener {

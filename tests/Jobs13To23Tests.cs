@@ -163,8 +163,9 @@ public class Jobs13To23Tests : GameTest
 		Play();
 		Crash();
 		Run("tap Quit", "wait 4");
-		// The leaderboard gets the run's score.
+		// The leaderboard gets the run's score, the achievements its counts.
 		Assert.True(GooglePlayGames.PlayGamesPlatform.Instance.scores[GPGSIds.leaderboard_high_score] > 0);
+		Assert.Contains("PlayGames: increment " + GPGSIds.achievement_pro_telolet + " by " + Global.instance.GetLastGameResult().telolets, log);
 		log.Clear();
 		Run("tap ShowLeaderboard");
 		Assert.True(Logged("PlayGames: shows leaderboard"));

@@ -572,7 +572,6 @@ namespace UnityEngine {
     }
 
     public enum KeyCode {
-        None = 0,
         Escape = 27
     }
 
@@ -705,8 +704,7 @@ namespace UnityEngine {
 
 namespace UnityEngine.SceneManagement {
     public enum LoadSceneMode {
-        Single,
-        Additive
+        Single
     }
 
     public static class SceneManager {

@@ -15,13 +15,10 @@ namespace UnityEngine {
         FreezeRotationX = 16,
         FreezeRotationY = 32,
         FreezeRotationZ = 64,
-        FreezePosition = 14,
-        FreezeRotation = 112,
-        FreezeAll = 126
+        FreezeRotation = 112
     }
 
     public enum CollisionDetectionMode {
-        Discrete,
         Continuous
     }
 
@@ -123,11 +120,6 @@ namespace UnityEngine {
         static readonly string[] names = new string[32];
 
         static LayerMask() {
-            names[0] = "Default";
-            names[1] = "TransparentFX";
-            names[2] = "Ignore Raycast";
-            names[4] = "Water";
-            names[5] = "UI";
             names[8] = "Player";
             names[9] = "Invincible";
             names[13] = "CullFarAway";

@@ -7,7 +7,6 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.Events {
-    public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
     [Serializable]
@@ -20,18 +19,8 @@ namespace UnityEngine.Events {
     [Serializable]
     public class UnityEvent {
         // Persistent calls are kept in a (non-private, so a subclass copy sees it) field: Instantiate copies them with their
-        // targets remapped. Runtime listeners are left out of copies.
+        // targets remapped.
         internal List<PersistentCall> persistentCalls = new List<PersistentCall>();
-        private UnityAction runtimeCalls;
-
-        public void AddListener(UnityAction call) {
-            runtimeCalls += call;
-        }
-
-        public void RemoveListener(UnityAction call) {
-            runtimeCalls -= call;
-        }
-
         public void AddPersistentListener(Object target, string methodName, params object[] args) {
             (persistentCalls ??= new List<PersistentCall>()).Add(new PersistentCall { target = target, methodName = methodName, arguments = args ?? new object[0] });
         }
@@ -40,7 +29,6 @@ namespace UnityEngine.Events {
             foreach (PersistentCall call in persistentCalls?.ToArray() ?? new PersistentCall[0]) {
                 if (call.target != null) InvokePersistent(call);
             }
-            runtimeCalls?.Invoke();
         }
 
         private static void InvokePersistent(PersistentCall call) {
