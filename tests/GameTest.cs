@@ -55,6 +55,12 @@ public abstract class GameTest : IDisposable
 		get { return Global.instance.GetCoin(); }
 	}
 
+	// The active objects of that type in the loaded scenes.
+	protected static T[] Actives<T>() where T : UnityEngine.Object
+	{
+		return UnityEngine.Object.FindObjectsOfType<T>();
+	}
+
 	// The first object of that type in the loaded scenes, active or not.
 	protected static T Get<T>() where T : UnityEngine.Object
 	{

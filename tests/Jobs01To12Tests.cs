@@ -12,11 +12,6 @@ using Xunit;
 
 public class Jobs01To12Tests : GameTest
 {
-	static T[] Actives<T>() where T : UnityEngine.Object
-	{
-		return UnityEngine.Object.FindObjectsOfType<T>();
-	}
-
 	string[] Screen()
 	{
 		return Run("screen").Split('\n');
@@ -313,5 +308,11 @@ public class Jobs01To12Tests : GameTest
 		Assert.False(game.panelActionAirTime.gameObject.activeSelf);
 		Assert.Equal(4, game.gameResult.coins.Decrypt());
 		Assert.False(player.ragdoll);
+
+		// Set upright: each panel hides itself once its duration has passed.
+		player.transform.rotation = Quaternion.identity;
+		Run("wait " + (Global.PanelActionDuration + 0.1f));
+		Assert.False(game.panelActionSideWheelie.gameObject.activeSelf);
+		Assert.False(game.panelActionAirTime.gameObject.activeSelf);
 	}
 }

@@ -1,4 +1,5 @@
 // One test a job, 13 to 23 (shared/jobs.md), each run from the start through the host's scenes and commands.
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Example;
@@ -113,9 +114,8 @@ public class Jobs13To23Tests : GameTest
 	public void Job17_StoreListsPricesAPaidPackAddsCoinsFacebookOnce()
 	{
 		Run("tap ShowIAP");
-		string screen = Run("screen");
-		Assert.Contains("textPrice: $0.99", screen);
-		Assert.Contains("textPrice: $19.99", screen);
+		IEnumerable<string> prices = Enumerable.Range(1, 5).Select(i => "textPrice: " + Global.instance.GetProduct("coin." + i).metadata.localizedPriceString);
+		Assert.Equal(prices, Run("screen").Split('\n').Where(l => l.StartsWith("textPrice: ")));
 
 		StandInStore.nextReceipt = StandInStore.Receipt("coin.1", Application.bundleIdentifier);
 		Run("tap Purchase_coin.1");

@@ -1,5 +1,5 @@
 // Rule tests under jobs 7, 8, 10 and 11: the object pools (recycling, clearing, the 3000 wrap), the fever
-// timings in Player and the telolet panel's success and failure paths.
+// timings in Player, the invincible bus wrecking a car and the telolet panel's success and failure paths.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -9,13 +9,8 @@ using Xunit;
 
 public class RulesATests : GameTest
 {
-	static T[] Actives<T>() where T : UnityEngine.Object
-	{
-		return UnityEngine.Object.FindObjectsOfType<T>();
-	}
-
 	[Fact]
-	public void PoolsHandTheLastRecycledObjectOutNextAndReviveClearsEveryActive()
+	public void APassedObjectGoesBackToItsPoolAndIsLaidAheadAgainAndReviveClearsEveryActive()
 	{
 		GameController game = Play();
 		Coin last = null;
@@ -85,6 +80,13 @@ public class RulesATests : GameTest
 		Assert.False(player.fever);
 		Assert.True(Until(() => player.fever, 2));
 		float fever = Time.time;
+		// A car put by hand just ahead of the invincible bus is wrecked by it, and counted once.
+		int crashed = game.gameResult.carCrashed.Decrypt();
+		Vehicle car = Actives<Vehicle>().First(v => !v.ragdoll);
+		car.transform.position = player.transform.position + Vector3.forward * 6f;
+		Run("wait 0.5");
+		Assert.True(car.ragdoll);
+		Assert.Equal(crashed + 1, game.gameResult.carCrashed.Decrypt());
 		Assert.True(Until(() => !player.fever, 16));
 		float end = Time.time;
 		Assert.True(player.isInvincible);

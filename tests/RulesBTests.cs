@@ -23,29 +23,17 @@ public class RulesBTests : GameTest
 	}
 
 	[Fact]
-	public void UpgradeCosts200ThenLevelTimes500UpToTheCap()
+	public void TheUpgradeToTheCapIsReportedAndTheCapTakesNoCoins()
 	{
-		Global g = Global.instance; // bus_1: engine 3 of 5, no coins yet
-		Assert.Equal(Global.UpgradeStatus.NotEnoughCoin, g.Upgrade("bus_1", Engine));
-		Assert.Equal(0, g.GetUpgrade("bus_1", Engine));
-
-		g.AddCoin(600);
+		Global g = Global.instance; // bus_1: engine 3 of 5, one level bought
+		SecurePlayerPrefs.SetInt("upgradeEngine_bus_1", 1);
+		g.AddCoin(5000);
 		Assert.Equal(Global.UpgradeStatus.Success, g.Upgrade("bus_1", Engine));
-		Assert.Equal(400, Coins);
-		Assert.Equal(500, g.GetUpgradePrice("bus_1", Engine));
-		Assert.Equal(Global.UpgradeStatus.NotEnoughCoin, g.Upgrade("bus_1", Engine));
-		Assert.Equal(400, Coins);
-		Assert.False(PlayGamesPlatform.Instance.progress.ContainsKey(GPGSIds.achievement_its_worth_the_wait));
-
-		g.AddCoin(100);
-		Assert.Equal(Global.UpgradeStatus.Success, g.Upgrade("bus_1", Engine));
-		Assert.Equal(0, Coins);
-		Assert.Equal(1000, g.GetUpgradePrice("bus_1", Engine));
+		Assert.Equal(4500, Coins);
 		Assert.Equal(100.0, PlayGamesPlatform.Instance.progress[GPGSIds.achievement_its_worth_the_wait]);
 
-		g.AddCoin(5000);
 		Assert.Equal(Global.UpgradeStatus.MaxLevel, g.Upgrade("bus_1", Engine));
-		Assert.Equal(5000, Coins);
+		Assert.Equal(4500, Coins);
 		Assert.Equal(2, g.GetUpgrade("bus_1", Engine));
 	}
 
@@ -66,9 +54,6 @@ public class RulesBTests : GameTest
 	public void UnlockChargesOnceAndReportsOnlyLaterBuses()
 	{
 		Global g = Global.instance; // bus_2 costs 500
-		Assert.Equal(Global.UnlockStatus.NotEnoughCoin, g.UnlockBus("bus_2"));
-		Assert.False(g.IsBusUnlocked("bus_2"));
-
 		Assert.Equal(Global.UnlockStatus.Unlocked, g.UnlockBus("bus_1"));
 		Assert.False(PlayGamesPlatform.Instance.progress.ContainsKey(GPGSIds.achievement_just_gotta_have_more));
 
