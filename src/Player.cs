@@ -227,6 +227,9 @@ namespace Telolet {
 				CancelInvincible();
 				if(fever == true)
 					fever = false;
+				// A full bar waiting for the fever is spent too, so the expiry step starts none.
+				else if(controller.feverBar.isCompleted == true)
+					controller.feverBar.Consume();
 			}
 		}
 

@@ -72,6 +72,10 @@ public class Jobs01To12Tests : GameTest
 		Assert.Contains("textName: Classic", Screen());
 		Run("tap Previous");
 		Assert.Contains("textName: Party Bus", Screen());
+		// A carousel of two of the three buses wraps round those two.
+		Global.instance.shopData.busList = new[] { "bus_1", "bus_2" };
+		Run("tap Next", "tap Previous");
+		Assert.Contains("textName: Double Decker", Screen());
 
 		Restart();
 		Run("tap ChangeMenu1", "wait 1");

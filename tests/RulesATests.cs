@@ -97,6 +97,26 @@ public class RulesATests : GameTest
 	}
 
 	[Fact]
+	public void AWreckWhileTheFullBarWaitsSpendsItAndStartsNoFever()
+	{
+		GameController game = Play();
+		Player player = game.player;
+		Zone(game);
+		game.feverBar.Add();
+		game.feverBar.Add();
+		foreach (int s in Signs(game)) {
+			Run("tap OnClick" + s);
+		}
+		Run("tap HideTutorial");
+		Assert.True(game.feverBar.isCompleted);
+		player.Ragdoll();
+		Run("wait 1");
+		Assert.False(player.fever);
+		Assert.False(player.isInvincible);
+		Assert.False(player.willFever);
+	}
+
+	[Fact]
 	public void ATeloletFailsOnceOnAWrongSignOrLeavingTheZoneAndSucceedsOnceOnTheWholeSequence()
 	{
 		GameController game = Play();

@@ -58,6 +58,9 @@ namespace Telolet.UI {
         }
 
         IEnumerator AddCoroutine() {
+            // The count this star made; only the third star's coroutine runs the fever lead-in.
+            int collected = this.starCollected;
+
             // Emits ten stars, one every two frames, before the bar starts to grow.
             for (int i = 0; i < 10; i++) {
                 collectedStars.Emit(1);
@@ -75,7 +78,7 @@ namespace Telolet.UI {
             }
             this.value = targetValue;
 
-            if (this.starCollected == 3) {
+            if (collected == 3) {
                 // The third star waits for the player to signal an upcoming fever before any sky
                 // change.
                 while (!controller.player.willFever) {

@@ -62,7 +62,7 @@ namespace Telolet.UI
 			if (selectedIndex < 0) {
 				// Wraps to the last bus, so stepping back from the first entry goes to the end of
 				// the list.
-				selectedIndex = Global.instance.shopData.bus.Length - 1;
+				selectedIndex = Global.instance.shopData.busList.Length - 1;
 			}
 
 			Select(selectedIndex);
@@ -72,7 +72,7 @@ namespace Telolet.UI
 		{
 			selectedIndex++;
 
-			if (selectedIndex >= Global.instance.shopData.bus.Length) {
+			if (selectedIndex >= Global.instance.shopData.busList.Length) {
 				// Wraps to the first bus after the last one.
 				selectedIndex = 0;
 			}
