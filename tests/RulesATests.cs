@@ -1,5 +1,6 @@
 // Rule tests under jobs 7, 8, 10 and 11: the object pools (recycling, clearing, the 3000 wrap), the fever
-// timings in Player, the invincible bus wrecking a car and the telolet panel's success and failure paths.
+// timings in Player, the invincible bus wrecking a car, a wreck spending the full bar and the telolet
+// panel's success and failure paths.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -61,13 +62,10 @@ public class RulesATests : GameTest
 		Assert.True(roads.Last() > z + 280f);
 	}
 
-	[Fact]
-	public void FeverNearsAt1833msOfInvincibilityLeftLasts14sAndEndsWith3sOfInvincibility()
+	// A zone at the bus whose success fills the bar: two thirds by hand, as two earlier successes leave it.
+	void FillTheBar(GameController game)
 	{
-		GameController game = Play();
-		Player player = game.player;
 		Zone(game);
-		// The bar two-thirds full by hand, as two earlier successes leave it; this success fills it.
 		game.feverBar.Add();
 		game.feverBar.Add();
 		foreach (int s in Signs(game)) {
@@ -75,6 +73,14 @@ public class RulesATests : GameTest
 		}
 		Run("tap HideTutorial");
 		Assert.True(game.feverBar.isCompleted);
+	}
+
+	[Fact]
+	public void FeverNearsAt1833msOfInvincibilityLeftLasts14sAndEndsWith3sOfInvincibility()
+	{
+		GameController game = Play();
+		Player player = game.player;
+		FillTheBar(game);
 		Assert.True(Until(() => player.willFever, 6));
 		float near = Time.time;
 		Assert.False(player.fever);
@@ -101,14 +107,7 @@ public class RulesATests : GameTest
 	{
 		GameController game = Play();
 		Player player = game.player;
-		Zone(game);
-		game.feverBar.Add();
-		game.feverBar.Add();
-		foreach (int s in Signs(game)) {
-			Run("tap OnClick" + s);
-		}
-		Run("tap HideTutorial");
-		Assert.True(game.feverBar.isCompleted);
+		FillTheBar(game);
 		player.Ragdoll();
 		Run("wait 1");
 		Assert.False(player.fever);
