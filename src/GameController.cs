@@ -166,7 +166,7 @@ namespace Telolet {
             depthResetCounter = 0;
 
             roadState.type = RoadStateType.Straight;
-            roadState.lifeTime = UnityEngine.Random.Range(10f, 30f);
+            roadState.lifeTime = UnityEngine.Random.Range(Global.RoadStraightMinTime, Global.RoadStraightMaxTime);
             roadState.magnitude = 0f;
 
             gameResult = new GameResult();
@@ -181,11 +181,11 @@ namespace Telolet {
 
             // The first telolet comes after a third of the normal 600–900 spacing, so it appears
             // early in the run.
-            nextTelolet = UnityEngine.Random.Range(600f, 900f) / 3f;
+            nextTelolet = UnityEngine.Random.Range(Global.TeloletMinTime, Global.TeloletMaxTime) / 3f;
 
-            nextCoin = UnityEngine.Random.Range(150f, 150f);
+            nextCoin = UnityEngine.Random.Range(Global.CoinMinTime, Global.CoinMaxTime);
 
-            nextObstacleSpawn = UnityEngine.Random.Range(400f, 720f);
+            nextObstacleSpawn = UnityEngine.Random.Range(Global.ObstacleSpawnMinTime, Global.ObstacleSpawnMaxTime);
 
             player.controller = this;
             // Fixes the player's starting z at 2.
@@ -225,7 +225,7 @@ namespace Telolet {
                 if(first) {
                     previousTheme = currentTheme;
                 }
-                nextTheme = UnityEngine.Random.Range(10f, 20f);
+                nextTheme = UnityEngine.Random.Range(Global.ThemeMinTime, Global.ThemeMaxTime);
             }
         }
 
@@ -233,7 +233,7 @@ namespace Telolet {
             // Keeps road laid at least about 301 units ahead of the player. depth is the real z at
             // the end of the last placed segment, and each loop places one segment at local z =
             // depth - resetDepth. With depth 6400 and a player at 6150, one more segment is added.
-            while(depth - 301f <= playerRealPositionZ) {
+            while(depth - Global.FrontDepthThreshold <= playerRealPositionZ) {
                 Road road = currentTheme.GetRoadController().NewRandom();
                 road.Recycle(previousTheme, currentTheme);
                 road.transform.position = new Vector3(0f, 0f, depth - playerRealDepth);
@@ -264,7 +264,7 @@ namespace Telolet {
                     // Road segments more than 101 units behind the player go back to the pool.
                     // Recycle removes the entry at index i, so i only advances when nothing was
                     // removed. The same rule applies to every cleanup loop in this class.
-                    if(player.transform.position.z - road.transform.position.z > 101f) {
+                    if(player.transform.position.z - road.transform.position.z > Global.BackDepthThreshold) {
                         roadController.Recycle(road);
                     } else {
                         i++;
@@ -279,7 +279,7 @@ namespace Telolet {
         /// never ends.
         /// </summary>
         void UpdateRoadState() {
-            float vel = player.body.velocity.z * .01f;
+            float vel = player.body.velocity.z * Global.RoadTurnPlayerVelocityFactor;
             roadState.lifeTime -= Time.deltaTime * vel;
             if(roadState.lifeTime <= 0f) {
                 // Picks straight, left or right with equal odds. A straight state lasts 10–30
@@ -288,22 +288,22 @@ namespace Telolet {
                 case 0:
                     roadState = new RoadState {
                         type = RoadStateType.Straight,
-                        lifeTime = UnityEngine.Random.Range(10f, 30f),
-                        magnitude = UnityEngine.Random.Range(.001f, .002f)
+                        lifeTime = UnityEngine.Random.Range(Global.RoadStraightMinTime, Global.RoadStraightMaxTime),
+                        magnitude = UnityEngine.Random.Range(Global.RoadTurnMinMagnitude, Global.RoadTurnMaxMagnitude)
                     };
                     break;
                 case 1:
                     roadState = new RoadState {
                         type = RoadStateType.TurnLeft,
-                        lifeTime = UnityEngine.Random.Range(3f, 6f),
-                        magnitude = UnityEngine.Random.Range(.001f, .002f)
+                        lifeTime = UnityEngine.Random.Range(Global.RoadTurnMinTime, Global.RoadTurnMaxTime),
+                        magnitude = UnityEngine.Random.Range(Global.RoadTurnMinMagnitude, Global.RoadTurnMaxMagnitude)
                     };
                     break;
                 case 2:
                     roadState = new RoadState {
                         type = RoadStateType.TurnRight,
-                        lifeTime = UnityEngine.Random.Range(3f, 6f),
-                        magnitude = UnityEngine.Random.Range(.001f, .002f)
+                        lifeTime = UnityEngine.Random.Range(Global.RoadTurnMinTime, Global.RoadTurnMaxTime),
+                        magnitude = UnityEngine.Random.Range(Global.RoadTurnMinMagnitude, Global.RoadTurnMaxMagnitude)
                     };
                     break;
                 }
@@ -314,11 +314,11 @@ namespace Telolet {
                 // Eases the bend back toward zero at 0.00025 per scaled second. It snaps to 0 once
                 // it is within 0.00001 so it does not oscillate around zero.
                 if(roadStateTurnFactor > 0f) {
-                    roadStateTurnFactor -= .00025f * Time.deltaTime * vel;
+                    roadStateTurnFactor -= Global.RoadTurnVelocity * Time.deltaTime * vel;
                 } else if(roadStateTurnFactor < 0f) {
-                    roadStateTurnFactor += .00025f * Time.deltaTime * vel;
+                    roadStateTurnFactor += Global.RoadTurnVelocity * Time.deltaTime * vel;
                 }
-                if(Mathf.Abs(roadStateTurnFactor) < 0.00001f) {
+                if(Mathf.Abs(roadStateTurnFactor) < Global.RoadTurnEpsilon) {
                     roadStateTurnFactor = 0f;
                 }
                 break;
@@ -326,23 +326,23 @@ namespace Telolet {
                 // Ramps the bend toward -magnitude. Once past it, the factor nudges back, so it
                 // hovers around the target instead of stopping exactly on it.
                 if(roadStateTurnFactor > -roadState.magnitude) {
-                    roadStateTurnFactor -= .00025f * Time.deltaTime * vel;
+                    roadStateTurnFactor -= Global.RoadTurnVelocity * Time.deltaTime * vel;
                 } else {
-                    roadStateTurnFactor += .00025f * Time.deltaTime * vel;
+                    roadStateTurnFactor += Global.RoadTurnVelocity * Time.deltaTime * vel;
                 }
                 break;
             case RoadStateType.TurnRight:
                 if(roadStateTurnFactor < roadState.magnitude) {
-                    roadStateTurnFactor += .00025f * Time.deltaTime * vel;
+                    roadStateTurnFactor += Global.RoadTurnVelocity * Time.deltaTime * vel;
                 } else {
-                    roadStateTurnFactor -= .00025f * Time.deltaTime * vel;
+                    roadStateTurnFactor -= Global.RoadTurnVelocity * Time.deltaTime * vel;
                 }
                 break;
             }
 
             // The curve exists only in shaders through the global _TurnFactor. Gameplay positions
             // stay on a straight z axis.
-            Shader.SetGlobalFloat("_TurnFactor", roadStateTurnFactor);
+            Shader.SetGlobalFloat(Global.ParamTurnFactor, roadStateTurnFactor);
         }
 
         /// <summary>
@@ -355,7 +355,7 @@ namespace Telolet {
             if(road.treeSpawnLocations.Length > 0) {
                 // Trees are spaced by a random 5–15 units and sit 12–18 units to one side of the
                 // road. The side is chosen from the road's allowed spawn locations.
-                for(float z = depth; z < depth + road.length; z += UnityEngine.Random.Range(5f, 15f)) {
+                for(float z = depth; z < depth + road.length; z += UnityEngine.Random.Range(Global.RoadTreeMinDistance, Global.RoadTreeMaxDistance)) {
                     Theme theme = currentTheme;
                     if(z < depth + road.length / 2f) {
                         theme = previousTheme;
@@ -365,9 +365,9 @@ namespace Telolet {
                         Road.SpawnLocation location = road.treeSpawnLocations[UnityEngine.Random.Range(0, road.treeSpawnLocations.Length)];
                         float x = 0f;
                         if(location == Road.SpawnLocation.Left) {
-                            x = UnityEngine.Random.Range(-18f, -12f);
+                            x = UnityEngine.Random.Range(-Global.RoadTreeMaxX, -Global.RoadTreeMinX);
                         } else {
-                            x = UnityEngine.Random.Range(12f, 18f);
+                            x = UnityEngine.Random.Range(Global.RoadTreeMinX, Global.RoadTreeMaxX);
                         }
                         tree.transform.position = new Vector3(x, 0f, z);
                         tree.transform.rotation = Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f);
@@ -378,7 +378,7 @@ namespace Telolet {
             if(road.mountainSpawnLocations.Length > 0) {
                 // Mountains are spaced by 12–20 units, sit 50–70 units out, are scaled 6–12 times,
                 // and face either 0 or 180 degrees.
-                for(float z = depth; z < depth + road.length; z += UnityEngine.Random.Range(12f, 20f)) {
+                for(float z = depth; z < depth + road.length; z += UnityEngine.Random.Range(Global.RoadMountainMinDistance, Global.RoadMountainMaxDistance)) {
                     Theme theme = currentTheme;
                     if(z < depth + road.length / 2f) {
                         theme = previousTheme;
@@ -388,12 +388,12 @@ namespace Telolet {
                         Road.SpawnLocation location = road.mountainSpawnLocations[UnityEngine.Random.Range(0, road.mountainSpawnLocations.Length)];
                         float x = 0f;
                         if(location == Road.SpawnLocation.Left) {
-                            x = UnityEngine.Random.Range(-70f, -50f);
+                            x = UnityEngine.Random.Range(-Global.RoadMountainMaxX, -Global.RoadMountainMinX);
                         } else {
-                            x = UnityEngine.Random.Range(50f, 70f);
+                            x = UnityEngine.Random.Range(Global.RoadMountainMinX, Global.RoadMountainMaxX);
                         }
-                        mountain.transform.position = new Vector3(x, -.11f, z);
-                        float scale = UnityEngine.Random.Range(6f, 12f);
+                        mountain.transform.position = new Vector3(x, Global.RoadMountainOffsetY, z);
+                        float scale = UnityEngine.Random.Range(Global.RoadMountainMinScale, Global.RoadMountainMaxScale);
                         mountain.transform.localScale = Vector3.one * scale;
                         if(UnityEngine.Random.Range(0, 2) == 0) {
                             mountain.transform.rotation = Quaternion.Euler(Vector3.zero);
@@ -406,16 +406,16 @@ namespace Telolet {
 
             if(road.buildingSpawnLocations.Length > 0) {
                 // Buildings come in pairs, one at x = -30 and one at x = +30, every 20 units.
-                for(float z = depth; z < depth + road.length; z += 20f) {
+                for(float z = depth; z < depth + road.length; z += Global.RoadBuildingDistance) {
                     Theme theme = currentTheme;
                     if(z < depth + road.length / 2f) {
                         theme = previousTheme;
                     }
                     if(theme.buildings != null && theme.buildings.Length > 0) {
                         PropBuilding building = theme.GetBuildingController().NewRandom();
-                        building.transform.position = new Vector3(-30f, -.11f, z);
+                        building.transform.position = new Vector3(-Global.RoadBuildingPositionX, Global.RoadBuildingPositionY, z);
                         building = theme.GetBuildingController().NewRandom();
-                        building.transform.position = new Vector3(30f, -.11f, z);
+                        building.transform.position = new Vector3(Global.RoadBuildingPositionX, Global.RoadBuildingPositionY, z);
                     }
                 }
             }
@@ -432,7 +432,7 @@ namespace Telolet {
                     int i = 0;
                     while(i < treeController.count) {
                         PropTree tree = treeController.Get(i);
-                        if(player.transform.position.z - tree.transform.position.z > 20f) {
+                        if(player.transform.position.z - tree.transform.position.z > Global.PropsBackDepthThreshold) {
                             treeController.Recycle(tree);
                         } else {
                             i++;
@@ -444,7 +444,7 @@ namespace Telolet {
                     int i = 0;
                     while(i < mountainController.count) {
                         PropMountain mountain = mountainController.Get(i);
-                        if(player.transform.position.z - mountain.transform.position.z > 20f) {
+                        if(player.transform.position.z - mountain.transform.position.z > Global.PropsBackDepthThreshold) {
                             mountainController.Recycle(mountain);
                         } else {
                             i++;
@@ -456,7 +456,7 @@ namespace Telolet {
                     int i = 0;
                     while(i < buildingController.count) {
                         PropBuilding building = buildingController.Get(i);
-                        if(player.transform.position.z - building.transform.position.z > 20f) {
+                        if(player.transform.position.z - building.transform.position.z > Global.PropsBackDepthThreshold) {
                             buildingController.Recycle(building);
                         } else {
                             i++;
@@ -471,24 +471,24 @@ namespace Telolet {
                 // The spawn countdown drains with player speed times a difficulty multiplier.
                 // Difficulty is clamped to 1–3, so level 0 drains like level 1, and the multiplier
                 // is 0.9, 1.8 or 2.7.
-                nextVehicleSpawn -= Time.fixedDeltaTime * (player.velocity.z * 1f) * (Mathf.Clamp(difficultyLevel, 1, 3) * .9f);
+                nextVehicleSpawn -= Time.fixedDeltaTime * (player.velocity.z * Global.AISpawnPlayerVelocityFactor) * (Mathf.Clamp(difficultyLevel, 1, Global.AISpawnDifficultyLimit) * Global.AISpawnDifficultyFactor);
                 if(nextVehicleSpawn <= 0f) {
                     Vehicle vehicle = vehicleController.NewRandom();
                     vehicle.Recycle(this);
-                    var path = UnityEngine.Random.Range(-2, 3);
+                    var path = UnityEngine.Random.Range(Global.RoadPathMin, Global.RoadPathMax + 1);
                     // Before the start, or when the vehicle rolls "normal", it spawns at the far
                     // edge of the road, just behind the last laid segment, going 15–30. Otherwise
                     // it spawns 50 units behind the player, moving at 0.8–1.2 times the greater of
                     // 60 and the player's speed, so it overtakes.
                     if(!started || vehicle.RollNormalOrFast() == 0) {
-                        vehicle.transform.position = new Vector3(path * 3f, 0f, depth - playerRealDepth - 50f);
-                        vehicle.velocity = Vector3.forward * UnityEngine.Random.Range(.5f, 1f) * 30f;
+                        vehicle.transform.position = new Vector3(path * Global.RoadPathWidth, 0f, depth - playerRealDepth - 50f);
+                        vehicle.velocity = Vector3.forward * UnityEngine.Random.Range(.5f, 1f) * Global.AIMinVelocity;
                     } else {
-                        vehicle.transform.position = new Vector3(path * 3f, 0f, player.transform.position.z - 50f);
-                        vehicle.velocity = Vector3.forward * UnityEngine.Random.Range(.8f, 1.2f) * Mathf.Max(60f, player.body.velocity.z);
+                        vehicle.transform.position = new Vector3(path * Global.RoadPathWidth, 0f, player.transform.position.z - 50f);
+                        vehicle.velocity = Vector3.forward * UnityEngine.Random.Range(.8f, 1.2f) * Mathf.Max(Global.AIMaxVelocity, player.body.velocity.z);
                     }
                     vehicle.path = path;
-                    nextVehicleSpawn = UnityEngine.Random.Range(35f, 52.5f);
+                    nextVehicleSpawn = UnityEngine.Random.Range(Global.AISpawnMinTime, Global.AISpawnMaxTime);
                 }
             }
             {
@@ -499,7 +499,7 @@ namespace Telolet {
                     // A vehicle is removed in any of these cases: it is more than 5 units behind
                     // the player and slower or wrecked; it is more than 101 units behind; it is
                     // more than 300 units ahead; or it has fallen below y -0.5.
-                    if((relativeZ > 5f && (vehicle.velocity.z < player.velocity.z || vehicle.ragdoll)) || relativeZ > 101f || vehicle.transform.position.z - player.transform.position.z > 300f || vehicle.body.position.y < -.5f) {
+                    if((relativeZ > Global.ShortBackDepthThreshold && (vehicle.velocity.z < player.velocity.z || vehicle.ragdoll)) || relativeZ > Global.BackDepthThreshold || vehicle.transform.position.z - player.transform.position.z > Global.AIMaxDepth || vehicle.body.position.y < -.5f) {
                         vehicleController.Recycle(vehicle);
                     } else {
                         i++;
@@ -513,25 +513,25 @@ namespace Telolet {
             // No obstacles spawn during fever or its lead-in. At difficulty 0 the timer still
             // cycles but spawns nothing.
             if(!player.ragdoll && !player.fever && !player.willFever) {
-                nextObstacleSpawn -= Time.fixedDeltaTime * (player.body.velocity.z * 1f);
+                nextObstacleSpawn -= Time.fixedDeltaTime * (player.body.velocity.z * Global.ObstacleSpawnPlayerVelocityFactor);
                 if(nextObstacleSpawn <= 0f) {
                     if(difficultyLevel >= 1) {
                         Obstacle obstacle = obstacleController.NewRandom();
-                        var path = UnityEngine.Random.Range(-2, 3);
-                        obstacle.transform.position = new Vector3(path * 3f, obstacle.transform.position.y, depth - playerRealDepth - UnityEngine.Random.Range(0f, 50f));
+                        var path = UnityEngine.Random.Range(Global.RoadPathMin, Global.RoadPathMax + 1);
+                        obstacle.transform.position = new Vector3(path * Global.RoadPathWidth, obstacle.transform.position.y, depth - playerRealDepth - UnityEngine.Random.Range(0f, 50f));
                     }
-                    nextObstacleSpawn = UnityEngine.Random.Range(400f, 720f);
+                    nextObstacleSpawn = UnityEngine.Random.Range(Global.ObstacleSpawnMinTime, Global.ObstacleSpawnMaxTime);
                     // Each obstacle cycle pushes the next telolet area further away, and each
                     // telolet in turn pushes back the next obstacle. This keeps the two apart on
                     // the road.
-                    nextTelolet += UnityEngine.Random.Range(600f, 900f) / 4f;
+                    nextTelolet += UnityEngine.Random.Range(Global.TeloletMinTime, Global.TeloletMaxTime) / 4f;
                 }
             }
             {
                 int i = 0;
                 while(i < obstacleController.count) {
                     Obstacle obstacle = obstacleController.Get(i);
-                    if(player.transform.position.z - obstacle.transform.position.z > 101f) {
+                    if(player.transform.position.z - obstacle.transform.position.z > Global.BackDepthThreshold) {
                         obstacleController.Recycle(obstacle);
                     } else {
                         i++;
@@ -545,7 +545,7 @@ namespace Telolet {
                 int i = 0;
                 while(i < charController.count) {
                     Character character = charController.Get(i);
-                    if(player.transform.position.z - character.transform.position.z > 101f) {
+                    if(player.transform.position.z - character.transform.position.z > Global.BackDepthThreshold) {
                         charController.Recycle(character);
                     } else {
                         i++;
@@ -560,21 +560,21 @@ namespace Telolet {
             // nothing.
             if(started && !player.ragdoll && !player.fever && !feverBar.isCompleted) {
 
-                nextTelolet -= Time.fixedDeltaTime * (1f * player.body.velocity.z);
+                nextTelolet -= Time.fixedDeltaTime * (Global.TeloletVelocityFactor * player.body.velocity.z);
 
                 if(nextTelolet <= 0f) {
                     var x = UnityEngine.Random.Range(-1, 2);
                     TeloletArea area = teloletController.NewRandom();
                     area.Recycle();
-                    area.transform.position = new Vector3(x * 3f, .01f, depth - playerRealDepth);
+                    area.transform.position = new Vector3(x * Global.RoadPathWidth, .01f, depth - playerRealDepth);
                     // Spawns one crowd character per offset defined on the area, placed relative
                     // to the area's position.
                     for(int i = 0; i < area.charOffets.Length; i++) {
                         Character character = charController.NewRandom();
                         character.transform.position = area.transform.position + area.charOffets[i];
                     }
-                    nextTelolet = UnityEngine.Random.Range(600f, 900f);
-                    nextObstacleSpawn += UnityEngine.Random.Range(400f, 720f);
+                    nextTelolet = UnityEngine.Random.Range(Global.TeloletMinTime, Global.TeloletMaxTime);
+                    nextObstacleSpawn += UnityEngine.Random.Range(Global.ObstacleSpawnMinTime, Global.ObstacleSpawnMaxTime);
 
                 }
             }
@@ -582,7 +582,7 @@ namespace Telolet {
                 int i = 0;
                 while(i < teloletController.count) {
                     TeloletArea area = teloletController.Get(i);
-                    if(player.transform.position.z - area.transform.position.z > 101f) {
+                    if(player.transform.position.z - area.transform.position.z > Global.BackDepthThreshold) {
                         teloletController.Recycle(area);
                     } else {
                         i++;
@@ -598,33 +598,33 @@ namespace Telolet {
                 if((player.willFever || player.fever) && !player.willFeverEnded) {
                     feverNextCoin -= player.body.velocity.z * Time.fixedDeltaTime;
                     if(feverNextCoin <= 0f) {
-                        float x = feverCoinPath * 3f;
-                        for(int i = 0; i < 5f; i++) {
+                        float x = feverCoinPath * Global.RoadPathWidth;
+                        for(int i = 0; i < Global.CoinMaxLength; i++) {
                             Coin coin = coinController.NewRandom();
                             coin.Recycle(this);
-                            coin.transform.position = new Vector3(x, 1.25f, player.transform.position.z + 301f + i * 8f);
+                            coin.transform.position = new Vector3(x, Global.CoinPositionY, player.transform.position.z + Global.FrontDepthThreshold + i * Global.CoinDistance);
                         }
                         feverNextCoin = 40f;
-                        if(feverCoinPath <= -2) {
+                        if(feverCoinPath <= Global.RoadPathMin) {
                             feverCoinPathDirection = 1;
-                        } else if(feverCoinPath >= 2) {
+                        } else if(feverCoinPath >= Global.RoadPathMax) {
                             feverCoinPathDirection = -1;
                         }
                         feverCoinPath += feverCoinPathDirection;
                     }
                 } else if(!feverBar.isCompleted || !player.isInvincible) {
-                    nextCoin -= Time.fixedDeltaTime * (1f * player.body.velocity.z);
+                    nextCoin -= Time.fixedDeltaTime * (Global.CoinPlayerVelocityFactor * player.body.velocity.z);
                     if(nextCoin <= 0f) {
-                        var path = UnityEngine.Random.Range(-2, 3);
-                        float x = path * 3f;
+                        var path = UnityEngine.Random.Range(Global.RoadPathMin, Global.RoadPathMax + 1);
+                        float x = path * Global.RoadPathWidth;
                         // The float bound makes the row 3 or 4 coins long. A Range result up to 5
                         // gives i < 3.x or i < 4.x.
-                        for(int i = 0; i < UnityEngine.Random.Range(3f, 5f); i++) {
+                        for(int i = 0; i < UnityEngine.Random.Range(Global.CoinMinLength, Global.CoinMaxLength); i++) {
                             Coin coin = coinController.NewRandom();
                             coin.Recycle(this);
-                            coin.transform.position = new Vector3(x, 1.25f, depth - playerRealDepth + i * 8f);
+                            coin.transform.position = new Vector3(x, Global.CoinPositionY, depth - playerRealDepth + i * Global.CoinDistance);
                         }
-                        nextCoin = UnityEngine.Random.Range(150f, 150f);
+                        nextCoin = UnityEngine.Random.Range(Global.CoinMinTime, Global.CoinMaxTime);
                     }
                 }
             }
@@ -634,7 +634,7 @@ namespace Telolet {
                     Coin coin = coinController.Get(i);
                     // Coins are recycled 5 units behind the player, so missed coins vanish
                     // quickly.
-                    if(player.transform.position.z - coin.transform.position.z > 5f) {
+                    if(player.transform.position.z - coin.transform.position.z > Global.ShortBackDepthThreshold) {
                         coinController.Recycle(coin);
                     } else {
                         i++;
@@ -704,7 +704,7 @@ namespace Telolet {
 
             float deltaX;
             float deltaY;
-            float threshold = 0.25f;
+            float threshold = Global.InputSwipeThreshold;
             if(Input.GetMouseButtonDown(0)) {
                 mousePosition = Input.mousePosition;
             } else if(Input.GetMouseButtonUp(0)) {
@@ -737,9 +737,9 @@ namespace Telolet {
         /// Example: 4400 gives level 2.
         /// </summary>
         void UpdateDifficultyLevel() {
-            float resetDepth = depthResetCounter * 3000f;
+            float resetDepth = depthResetCounter * Global.PlayerMaxDepth;
             float positionZ = player.transform.position.z + resetDepth;
-            difficultyLevel = Mathf.RoundToInt(positionZ) / 1500;
+            difficultyLevel = Mathf.RoundToInt(positionZ) / Global.PlayerDifficultyLevelScoreFactor;
         }
 
         private void UpdateFever() {
@@ -751,24 +751,24 @@ namespace Telolet {
                 }
                 // Assumes a fever lasting 14 seconds to map the remaining duration onto the 0–1
                 // bar.
-                feverBar.value = player.feverDuration / 14f;
+                feverBar.value = player.feverDuration / Global.PlayerFeverInvincibleDuration;
                 feverAmbientDuration -= Time.deltaTime;
                 if(feverAmbientDuration <= 0f) {
                     feverText.gameObject.SetActive(true);
                     feverText.animator.speed = 1f;
                     // Re-arms the fever text animation every 0.483333 seconds. It adds to the
                     // timer instead of resetting it, so the rhythm does not drift.
-                    feverAmbientDuration += 0.483333f;
+                    feverAmbientDuration += Global.FeverAmbientDuration;
                 }
                 // Telolet and obstacle timers are held full during fever so nothing spawns right
                 // after it ends.
-                nextTelolet = UnityEngine.Random.Range(600f, 900f);
-                nextObstacleSpawn = UnityEngine.Random.Range(400f, 720f);
+                nextTelolet = UnityEngine.Random.Range(Global.TeloletMinTime, Global.TeloletMaxTime);
+                nextObstacleSpawn = UnityEngine.Random.Range(Global.ObstacleSpawnMinTime, Global.ObstacleSpawnMaxTime);
             } else if(player.willFever) {
                 // Delay before the fever text first appears once fever actually starts.
-                feverAmbientDuration = 0.156f;
-                nextTelolet = UnityEngine.Random.Range(600f, 900f);
-                nextObstacleSpawn = UnityEngine.Random.Range(400f, 720f);
+                feverAmbientDuration = Global.PlayerFeverEnterDuration;
+                nextTelolet = UnityEngine.Random.Range(Global.TeloletMinTime, Global.TeloletMaxTime);
+                nextObstacleSpawn = UnityEngine.Random.Range(Global.ObstacleSpawnMinTime, Global.ObstacleSpawnMaxTime);
             } else if(feverText.gameObject.activeSelf) {
                 feverText.gameObject.SetActive(false);
                 Five.Audio.AudioManager.instance.PlayMusic(bgm);
@@ -797,7 +797,7 @@ namespace Telolet {
             // Real distance travelled, undoing the 3000-unit wraps. Example: counter 2 and z 150
             // gives 6150. Roads, score and spawns are computed in this real space and converted
             // back to local z by subtracting resetDepth.
-            float resetDepth = depthResetCounter * 3000f;
+            float resetDepth = depthResetCounter * Global.PlayerMaxDepth;
             float positionZ = player.transform.position.z + resetDepth;
             UpdateTheme();
             UpdateRoads(resetDepth, positionZ);
@@ -813,8 +813,8 @@ namespace Telolet {
             // same 3000, and depthResetCounter records how many shifts happened, so "real"
             // distance is z + counter * 3000. Anything new that holds a world z must also be reset
             // here, or it will drift 3000 units ahead of the player.
-            while(player.transform.position.z > 3000f) {
-                player.transform.position = new Vector3(player.transform.position.x, player.transform.position.y, player.transform.position.z - 3000f);
+            while(player.transform.position.z > Global.PlayerMaxDepth) {
+                player.transform.position = new Vector3(player.transform.position.x, player.transform.position.y, player.transform.position.z - Global.PlayerMaxDepth);
                 playerCamera.ResetZ();
                 vehicleController.ResetZ();
                 obstacleController.ResetZ();
@@ -839,7 +839,7 @@ namespace Telolet {
         public void EmitSmoke(Vector3 position, int count) {
             // Smoke is only emitted within 100 units of the player. Only one particle is emitted
             // whatever count is passed.
-            if(Vector3.Distance(position, player.transform.position) < 100f) {
+            if(Vector3.Distance(position, player.transform.position) < Global.ParticleDistance) {
                 smoke.transform.position = position;
                 smoke.Emit(1);
             }
@@ -850,7 +850,7 @@ namespace Telolet {
         }
 
         public void EmitCrashSmoke(Vector3 position) {
-            if(Vector3.Distance(position, player.transform.position) < 100f) {
+            if(Vector3.Distance(position, player.transform.position) < Global.ParticleDistance) {
                 crashSmoke.transform.position = position;
                 crashSmoke.Emit(1);
             }
@@ -862,7 +862,7 @@ namespace Telolet {
             }
             // The sequence length grows with successful telolets, from 3 up to a cap of 7. Each
             // entry is an input from 0 to 3.
-            float valueLevel = Mathf.Min(7f, 3f + gameResult.telolets.Decrypt());
+            float valueLevel = Mathf.Min(Global.TeloletMaxChallenge, Global.TeloletMinChallenge + gameResult.telolets.Decrypt());
             List<int> list = new List<int>();
             for(int i = 0; i < valueLevel; i++) {
                 list.Add(UnityEngine.Random.Range(0, 4));
@@ -880,11 +880,11 @@ namespace Telolet {
                 gameResult.telolets.Add(1);
                 player.audioSource.PlayOneShot(player.data.soundTelolet);
                 feverBar.Add();
-                feverCoinPath = UnityEngine.Random.Range(-2, 3);
+                feverCoinPath = UnityEngine.Random.Range(Global.RoadPathMin, Global.RoadPathMax + 1);
                 feverCoinPathDirection = UnityEngine.Random.Range(0, 2) == 0 ? 1 : -1;
                 // Fever coins begin after 15 units instead of 40, in a randomly chosen lane and
                 // direction.
-                feverNextCoin = 15f;
+                feverNextCoin = Global.CoinFeverDistance;
                 if(!tutorialTeloletShown) {
                     ShowTutorial();
                     tutorialTeloletShown = true;
@@ -914,19 +914,19 @@ namespace Telolet {
 
         public void CollectCoin1000ptsBonus() {
             Five.Audio.AudioManager.instance.PlayClip(soundCoin20);
-            gameResult.coins.Add(20);
+            gameResult.coins.Add(Global.Player1000ptsBonus);
             panelAction1000pts.Show();
             panelActionAirTime.Hide();
             panelActionSideWheelie.Hide();
             textCoin.text = gameResult.coins.ToString();
-            ShowPopupCoin("popup_coin_20", 2f);
+            ShowPopupCoin(Global.PopupCoin20, Global.PopupCoinDuration20);
         }
 
         public void CollectCoin() {
             Five.Audio.AudioManager.instance.PlayClip(soundCoin);
             gameResult.coins.Add(1);
             textCoin.text = gameResult.coins.ToString();
-            ShowPopupCoin("popup_coin_1", 0.6f);
+            ShowPopupCoin(Global.PopupCoin1, Global.PopupCoinDuration1);
         }
 
         public void ShowPopupCoin(string id, float duration) {
