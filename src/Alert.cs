@@ -24,11 +24,11 @@ namespace Telolet
                 // Follows the vehicle's x and stays 1 unit ahead of the player in z.
                 transform.position = new Vector3(vehicle.transform.position.x, transform.position.y, controller.player.transform.position.z + 1f);
                 float distance = transform.position.z - vehicle.transform.position.z;
-                if(distance < 30f)
+                if(distance < Global.AIAlertDangerDistance)
                 {
                     // The animation speeds up as the vehicle closes in: at distance 15 it is 0.5,
                     // and at 0 it is 1.
-                    float speed = (30f - distance) / 30f;
+                    float speed = (Global.AIAlertDangerDistance - distance) / Global.AIAlertDangerDistance;
                     animator.speed = speed;
                 }
                 else
@@ -40,11 +40,11 @@ namespace Telolet
                 bool invisible = false;
                 // The marker hides once the vehicle comes within 1 unit of it, falls more than 50
                 // behind the player, or is deactivated.
-                if (vehicle.transform.position.z > transform.position.z - 1f)
+                if (vehicle.transform.position.z > transform.position.z - Global.AIAlertHideDistance)
                 {
                     invisible = true;
                 }
-                else if (controller.player.transform.position.z - vehicle.transform.position.z > 50f)
+                else if (controller.player.transform.position.z - vehicle.transform.position.z > Global.AIAlertDistance)
                 {
                     invisible = true;
                 }

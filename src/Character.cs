@@ -16,7 +16,7 @@ namespace Telolet
         {
             jumping = false;
             // Random wait of 0.1 to 0.75 seconds before the next hop.
-            nextJump = UnityEngine.Random.Range(0.1f, 0.75f);
+            nextJump = UnityEngine.Random.Range(Global.AICharJumpMinTime, Global.AICharJumpMaxTime);
         }
 
         void Update()
@@ -28,7 +28,7 @@ namespace Telolet
                 {
                     jumpVelocity = 0.35f;
                     jumping = true;
-                    nextJump = UnityEngine.Random.Range(0.1f, 0.75f);
+                    nextJump = UnityEngine.Random.Range(Global.AICharJumpMinTime, Global.AICharJumpMaxTime);
                 }
             }
 

@@ -31,7 +31,7 @@ namespace Telolet
 
         void Update()
         {
-            transform.Rotate(Vector3.up * 360f * Time.deltaTime);
+            transform.Rotate(Vector3.up * Global.CoinAngularVelocity * Time.deltaTime);
         }
 
         void OnTriggerEnter(Collider collider)
@@ -39,7 +39,7 @@ namespace Telolet
             if (collider == null)
                 return;
             // Only colliders tagged "Invincible" collect through the trigger.
-            if (collider.gameObject.CompareTag("Invincible"))
+            if (collider.gameObject.CompareTag(Global.TagInvincible))
             {
                 Collect();
             }

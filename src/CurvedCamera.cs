@@ -21,7 +21,7 @@ namespace Telolet
             var distances = new float[32];
             // Objects on layer 13 are culled beyond 250 units. Zero entries keep the far clip
             // plane.
-            distances[13] = 250f;
+            distances[13] = Global.CurvedCameraCullDistance;
             camera.layerCullDistances = distances;
         }
 

@@ -27,7 +27,7 @@ namespace Telolet
                 {
                     ParticleSystem.Particle p = particleList[i];
                     // Moves live particles 3000 units back in z.
-                    particleList[i].position = new Vector3(p.position.x, p.position.y, p.position.z - 3000);
+                    particleList[i].position = new Vector3(p.position.x, p.position.y, p.position.z - Global.PlayerMaxDepth);
                 }
 
                 particles.SetParticles(particleList, numParticlesAlive);

@@ -137,7 +137,7 @@ namespace Telolet {
 			for(int i = 0; i < actives.Count; ++i) {
 				T t = actives[i];
 				t.transform.position =
-					new Vector3(t.transform.position.x, t.transform.position.y, t.transform.position.z - 3000.0f);
+					new Vector3(t.transform.position.x, t.transform.position.y, t.transform.position.z - Global.PlayerMaxDepth);
 			}
 		}
 

@@ -78,13 +78,13 @@ namespace Telolet {
 			get {
 				// Fever starts in FixedUpdate once the bar is full and invincibility falls to 1.0
 				// seconds or less. This check reports true a little earlier, at 1.833 seconds.
-				return controller.feverBar.isCompleted && invincibleTime <= 1.833f;
+				return controller.feverBar.isCompleted && invincibleTime <= Global.PlayerFeverCountdown;
 			}
 		}
 
 		public bool willFeverEnded {
 			get {
-				return fever && invincibleTime <= 3.0f;
+				return fever && invincibleTime <= Global.PlayerFeverReverseCountdown;
 			}
 		}
 
@@ -92,7 +92,7 @@ namespace Telolet {
 			get {
 				// Fever resets the timer to 14 when about 1 second remains, so the remaining time
 				// above 1 is what carries over.
-				return invincibleTime - 1.0f;
+				return invincibleTime - Global.PlayerFeverEnterThreshold;
 			}
 		}
 
@@ -148,11 +148,11 @@ namespace Telolet {
 				return;
 			}
 
-			if(path > -2) {
+			if(path > Global.RoadPathMin) {
 				--path;
 				// Starts a 0.5-second window in which FixedUpdate applies the stronger yaw and
 				// roll steering.
-				changePath = 0.5f;
+				changePath = Global.PlayerTurnDuration;
 				audioSource.PlayOneShot(soundTurns[UnityEngine.Random.Range(0, soundTurns.Length)]);
 			}
 		}
@@ -166,9 +166,9 @@ namespace Telolet {
 				return;
 			}
 
-			if(path < 2) {
+			if(path < Global.RoadPathMax) {
 				++path;
-				changePath = 0.5f;
+				changePath = Global.PlayerTurnDuration;
 				audioSource.PlayOneShot(soundTurns[UnityEngine.Random.Range(0, soundTurns.Length)]);
 			}
 		}
@@ -184,7 +184,7 @@ namespace Telolet {
 
 			// Acceleration and braking cancel each other. Each runs for 0.5 seconds of Update
 			// time.
-			accelerate = 0.5f;
+			accelerate = Global.PlayerAccelerateDuration;
 			brake = 0;
 			audioSource.PlayOneShot(soundAccelerate);
 		}
@@ -198,7 +198,7 @@ namespace Telolet {
 				return;
 			}
 
-			brake = 0.5f;
+			brake = Global.PlayerBrakeDuration;
 			accelerate = 0;
 			audioSource.PlayOneShot(soundBrake);
 		}
@@ -244,12 +244,12 @@ namespace Telolet {
 			chasisLevel = data.chasis + Global.instance.GetUpgrade(data.id, Global.UpgradeType.Chasis);
 
 			// 각 레벨에 따른 스펙 초기화
-			maxVelocity = 70.0f + 4.5f * engineLevel;
-			acceleration = 15.0f + 0.75f * engineLevel;
-			turnFactor = 8.0f + 0.4f * steeringLevel;
+			maxVelocity = Global.PlayerMaxVelocity + Global.PlayerEngineVelocityFactor * engineLevel;
+			acceleration = Global.PlayerAccelerateVelocity + Global.PlayerEngineAccelerateFactor * engineLevel;
+			turnFactor = Global.PlayerTurnFactor + Global.PlayerSteeringFactor * steeringLevel;
 			// An impact below this impulse is absorbed rather than fatal. Chassis level 2 gives
 			// 1500.
-			chasisResistance = 750.0f * chasisLevel;
+			chasisResistance = Global.PlayerChasisResistanceFactor * chasisLevel;
 
 			// collider 정보 백업
 			boxColliders = this.GetComponentsInChildren<BoxCollider>();
@@ -259,12 +259,12 @@ namespace Telolet {
 			}
 
 			// 물리 정보 초기화
-			body.mass = 1000.0f + chasisLevel * 0.0f;
-			body.drag = 0.2f;
-			body.angularDrag = 0.2f;
+			body.mass = Global.PlayerMassBase + chasisLevel * Global.PlayerMassChasisFactor;
+			body.drag = Global.PlayerRigidBodyDrag;
+			body.angularDrag = Global.PlayerRigidBodyAngularDrag;
 
-			float suspensionSpring = 35000.0f + 2500.0f * suspensionLevel;
-			float suspensionDamper = 4500.0f + 350f * suspensionLevel;
+			float suspensionSpring = Global.PlayerWheelSpringBase + Global.PlayerSuspensionSpringFactor * suspensionLevel;
+			float suspensionDamper = Global.PlayerWheelDamperBase + Global.PlayerSuspensionDamperFactor * suspensionLevel;
 
 			wheelColliders = this.GetComponentsInChildren<WheelCollider>();
 			foreach(WheelCollider item in wheelColliders) {
@@ -306,24 +306,24 @@ namespace Telolet {
 			}
 			// 감속 처리
 			else if(brake > 0) {
-				velocity += Vector3.back * 25.0f * Time.deltaTime;
+				velocity += Vector3.back * Global.PlayerBrakeVelocity * Time.deltaTime;
 				// Braking never drops forward speed below 15.
-				velocity = Vector3.Max(new Vector3(0, 0, 15.0f), velocity);
+				velocity = Vector3.Max(new Vector3(0, 0, Global.PlayerMinVelocityMagnitude), velocity);
 				brake -= Time.deltaTime;
 			}
 			// 기본 값으로 속도 회귀하는 로직
 			else {
-				float toZ = 45.0f;
+				float toZ = Global.PlayerIdleVelocity;
 
 				// 게임 시작 전에는 25.0 속도로 회귀함
 				if(controller.started == false) {
-					toZ = 25.0f;
+					toZ = Global.PlayerPreGameVelocity;
 				}
 
 				Vector3 to = new Vector3(body.velocity.x, body.velocity.y, toZ);
 				// With no input, speed drifts toward 45, or 25 before the game starts, at a rate
 				// of 0.33 per second.
-				velocity = Vector3.Lerp(velocity, to, Time.deltaTime * 0.33f);
+				velocity = Vector3.Lerp(velocity, to, Time.deltaTime * Global.PlayerIdleFactor);
 			}
 
 			// 공중에 뜨면 공중 누적 코인 지급 로직
@@ -334,21 +334,21 @@ namespace Telolet {
 
 			// The bus counts as airborne when its lowest rendered point is more than 0.5 above the
 			// ground. Any remainder past 0.5 seconds carries into the next coin.
-			if(bounds.min.y > 0.5f) {
+			if(bounds.min.y > Global.PlayerAirTimeThresholdY) {
 				controller.UpdateAirTime(Time.deltaTime);
 				airTimeCounter += Time.deltaTime;
-				if(airTimeCounter >= 0.5f) {
+				if(airTimeCounter >= Global.CoinActionDelay) {
 					controller.CollectCoin();		// 0.5 초마다 코인 지급
-					airTimeCounter -= 0.5f;
+					airTimeCounter -= Global.CoinActionDelay;
 				}
 			}
 			// 윌리중이면 윌리 누적 코인 지급 로직
-			else if(Vector3.Dot(transform.up, Vector3.down) > -0.85f && ragdoll == false) {
+			else if(Vector3.Dot(transform.up, Vector3.down) > Global.PlayerSideWheelieThreshold && ragdoll == false) {
 				controller.UpdateSideWheelie(Time.deltaTime);
 				sideWheelieCounter += Time.deltaTime;
-				if(sideWheelieCounter >= 0.5f) {
+				if(sideWheelieCounter >= Global.CoinActionDelay) {
 					controller.CollectCoin();		// 0.5 초마다 코인 지급
-					sideWheelieCounter -= 0.5f;
+					sideWheelieCounter -= Global.CoinActionDelay;
 				}
 			}
 			else {
@@ -357,7 +357,7 @@ namespace Telolet {
 			}
 
 			// 땅에 닿아있지만 컨트롤 상태가 아니라면 ragdoll 처리함
-			if(bounds.min.y < 0.5f && Vector3.Dot(transform.up, Vector3.down) >= 0 && ragdoll == false) {
+			if(bounds.min.y < Global.PlayerAirTimeThresholdY && Vector3.Dot(transform.up, Vector3.down) >= 0 && ragdoll == false) {
 				Ragdoll();
 			}
 
@@ -400,8 +400,8 @@ namespace Telolet {
 						finished = true;
 					}
 				}
-				else if(magnitude < 10.0f) { // 속도가 어느정도 느려지면 정지하려는 힘 적용
-					body.velocity = Vector3.Lerp(body.velocity, Vector3.zero, 0.03f);
+				else if(magnitude < Global.PlayerRagdollBrakeMinVelocity) { // 속도가 어느정도 느려지면 정지하려는 힘 적용
+					body.velocity = Vector3.Lerp(body.velocity, Vector3.zero, Global.PlayerRagdollBrakeFactor);
 				}
 
 				if(finished == true && gameFinishCalled == false) {
@@ -419,13 +419,13 @@ namespace Telolet {
 				body.velocity = new Vector3(body.velocity.x, body.velocity.y, velocity.z);
 
 				// 차량의 전환 애니메이션 처리를 위해 보간 처리함
-				float to = path * 3.0f;
+				float to = path * Global.RoadPathWidth;
 				// Lateral speed is proportional to the distance from the lane centre, which makes
 				// a lane change ease in. A higher turnFactor closes the gap faster.
 				float x_diff = to - body.position.x;
 				body.velocity = new Vector3(x_diff * turnFactor, body.velocity.y, body.velocity.z);
 
-				float targetRoll = Mathf.Clamp(x_diff * 18.0f, -18.0f, 18.0f);
+				float targetRoll = Mathf.Clamp(x_diff * Global.PlayerTurnMaxDegree, -Global.PlayerTurnMaxDegree, Global.PlayerTurnMaxDegree);
 				float currentYaw = body.rotation.eulerAngles.y;
 				// Maps Euler angles from 0..360 into -180..180 so the yaw difference keeps its
 				// sign.
@@ -440,11 +440,11 @@ namespace Telolet {
 				float rollMaintain = 0.0f;
 				if(changePath <= 0.0f) {
 					rollMaintain = body.angularVelocity.z;
-					body.angularVelocity = new Vector3(body.angularVelocity.x, yawDiff * 0.1f, rollMaintain);
+					body.angularVelocity = new Vector3(body.angularVelocity.x, yawDiff * Global.PlayerTurnRotateFactor, rollMaintain);
 				}
 				else {
-					rollMaintain = body.angularVelocity.z * 9.5f + yawDiff;
-					body.angularVelocity = new Vector3(body.angularVelocity.x, yawDiff, rollMaintain) * 0.1f;
+					rollMaintain = body.angularVelocity.z * Global.PlayerTurnAngularVelocityFactor + yawDiff;
+					body.angularVelocity = new Vector3(body.angularVelocity.x, yawDiff, rollMaintain) * Global.PlayerTurnRotateFactor;
 					changePath -= Time.fixedDeltaTime;
 				}
 
@@ -456,7 +456,7 @@ namespace Telolet {
 					if(wheelCollider.GetGroundHit(out wheelHit)) {
 						// Smoke appears only when a grounded wheel slips sideways by more than 0.1
 						// in either direction.
-						if(wheelHit.sidewaysSlip < -0.1f || wheelHit.sidewaysSlip > 0.1f) {
+						if(wheelHit.sidewaysSlip < -Global.RoadSideSlipThreshold || wheelHit.sidewaysSlip > Global.RoadSideSlipThreshold) {
 							controller.EmitSmoke(wheelCollider.transform, 1);
 						}
 					}
@@ -471,10 +471,10 @@ namespace Telolet {
 				invincibleTime -= Time.fixedDeltaTime;
 
 				// 피버가 충전되고 무적이 1초 이내로 남았을 때
-				if(controller.feverBar.isCompleted == true && invincibleTime <= 1.0f) {
+				if(controller.feverBar.isCompleted == true && invincibleTime <= Global.PlayerFeverEnterThreshold) {
 					// A full bar converts the last second of invincibility into 14 seconds of
 					// fever and consumes the bar.
-					invincibleTime = 14.0f;
+					invincibleTime = Global.PlayerFeverInvincibleDuration;
 					controller.feverBar.Consume();
 					fever = true;
 					feverTrail.gameObject.SetActive(true);
@@ -482,7 +482,7 @@ namespace Telolet {
 
 				// 피버 중일 때
 				if(fever == true) {
-					accelerate = 0.5f;
+					accelerate = Global.PlayerAccelerateDuration;
 
 					if(invincibleTime <= 0) {
 						fever = false;
@@ -490,7 +490,7 @@ namespace Telolet {
 						controller.feverBar.value = 0;
 						// When fever ends, 3 more seconds of plain invincibility follow, so the
 						// bus is not exposed at once.
-						invincibleTime = 3.0f;
+						invincibleTime = Global.PlayerFeverInvincibleExtendDuration;
 					}
 				}
 
@@ -610,16 +610,16 @@ namespace Telolet {
 			// 차량과 충돌한 객체 추척 - 충돌 시 카메라 흔들림 처리를 위해 사용
 			bool required = false;
 
-			if(collision.gameObject.CompareTag("Obstacle")) {
+			if(collision.gameObject.CompareTag(Global.TagObstacle)) {
 				required = true;
 			}
-			else if(collision.gameObject.CompareTag("Road")) {
+			else if(collision.gameObject.CompareTag(Global.TagRoad)) {
 				required = true;
-				if(!invincible && collision.gameObject.name == "Ground") {
+				if(!invincible && collision.gameObject.name == Global.NameGround) {
 					Ragdoll();
 				}
 			}
-			else if(collision.gameObject.CompareTag("Vehicle")) {
+			else if(collision.gameObject.CompareTag(Global.TagVehicle)) {
 				required = true;
 				if(!invincible) {
 					// Impacts below the chassis resistance are absorbed. The bus is pinned on z
@@ -646,7 +646,7 @@ namespace Telolet {
 
 			if(required == true) {
 				// Sound and camera shake fire only for impulses above 500.
-				if(collision.impulse.magnitude > 500.0f) {
+				if(collision.impulse.magnitude > Global.AudioHitThreshold) {
 					PlayHitSound();
 					controller.playerCamera.Shake();
 				}
@@ -655,7 +655,7 @@ namespace Telolet {
 
 		private void OnCollisionStay(Collision collision)
 		{
-			if(collision.gameObject.CompareTag("Vehicle")) {
+			if(collision.gameObject.CompareTag(Global.TagVehicle)) {
 				// 플레이어가 찬 차량
 				Vehicle from = collision.gameObject.GetComponent<Vehicle>();
 
@@ -679,7 +679,7 @@ namespace Telolet {
 
 		private void OnCollisionExit(Collision collision)
 		{
-			if(collision.gameObject.CompareTag("Vehicle")) {
+			if(collision.gameObject.CompareTag(Global.TagVehicle)) {
 				// 플레이어가 찬 차량
 				Vehicle from = collision.gameObject.GetComponent<Vehicle>();
 				resistedVehicles.Remove(from);
@@ -704,8 +704,8 @@ namespace Telolet {
 				invincible.collisionDetectionMode = CollisionDetectionMode.Continuous;
 				// Requires a layer named "Invincible"; NameToLayer returns -1 when the name is
 				// unknown.
-				invincible.gameObject.layer = LayerMask.NameToLayer("Invincible");
-				invincible.tag = "Invincible";
+				invincible.gameObject.layer = LayerMask.NameToLayer(Global.LayerInvincible);
+				invincible.tag = Global.TagInvincible;
 
 				foreach(BoxCollider item in boxColliders) {
 					Quaternion rotation = item.transform.localRotation;
@@ -718,19 +718,19 @@ namespace Telolet {
 			}
 
 			// 무적 상태 지정
-			invincibleTime = 5.0f;
+			invincibleTime = Global.PlayerInvincibleDuration;
 			audioSource.PlayOneShot(soundSlowMotion);
 			
 			// 시간 진행 0.15배율씩 감소시켜 일정 배율 이하까지 떨어지도록 조정
 			AudioSource[] audioSources = FindObjectsOfType<AudioSource>();
 			// Drops timeScale by 0.15 each physics step, down to a floor of 0.06. Example: from
 			// 1.0, about 7 steps reach the floor.
-			while(Time.timeScale > 0.06f) {
-				if(Time.timeScale - 0.15f > 0.06f) {
-					Time.timeScale -= 0.15f;
+			while(Time.timeScale > Global.PlayerSlowMotionMagnitude) {
+				if(Time.timeScale - Global.PlayerSlowMotionFactor > Global.PlayerSlowMotionMagnitude) {
+					Time.timeScale -= Global.PlayerSlowMotionFactor;
 				}
 				else {
-					Time.timeScale = 0.06f;
+					Time.timeScale = Global.PlayerSlowMotionMagnitude;
 				}
 
 				UpdateAudioSources(audioSources, Time.timeScale);
@@ -738,7 +738,7 @@ namespace Telolet {
 			}
 
 			// 시간 진행 배율 고정용 업데이트
-			Time.timeScale = 0.06f;
+			Time.timeScale = Global.PlayerSlowMotionMagnitude;
 			UpdateAudioSources(audioSources, Time.timeScale);
 			
 			// 슬로우 모션 코루틴이 완료되었음을 표시
@@ -753,7 +753,7 @@ namespace Telolet {
 			// 텔로 사운드 제외하고 모두 조정해버림
 			foreach(AudioSource audioSource in audioSources) {
 				if(audioSource != this.audioSource
-					&& audioSource.tag != "Telolet"
+					&& audioSource.tag != Global.TagTelolet
 				) {
 					// The volume argument is ignored; the current timeScale is used directly. The
 					// bus's own source and sources tagged "Telolet" are not changed.
@@ -773,7 +773,7 @@ namespace Telolet {
 				if(controller.isPaused == false) {
 					// The ramp back to full speed pauses while the game is paused, so a pause
 					// cannot restore full time.
-					Time.timeScale += 0.15f;
+					Time.timeScale += Global.PlayerSlowMotionFactor;
 					UpdateAudioSources(audioSources, Time.timeScale);
 				}
 				yield return new WaitForFixedUpdate();
@@ -795,7 +795,7 @@ namespace Telolet {
 			}
 
 			// 텔로렛 구간
-			if(collider.gameObject.CompareTag("Telolet")) {
+			if(collider.gameObject.CompareTag(Global.TagTelolet)) {
 				if(ragdoll == true) {
 					return;
 				}
@@ -810,7 +810,7 @@ namespace Telolet {
 				controller.EnterTelolet(currentTeloletArea);
 			}
 			// 코인
-			else if(collider.gameObject.CompareTag("Coin")) {
+			else if(collider.gameObject.CompareTag(Global.TagCoin)) {
 				Coin coin = collider.GetComponent<Coin>();
 				// Skips coins that were already collected so a coin is not counted twice.
 				if(coin.collected == false) {
@@ -829,7 +829,7 @@ namespace Telolet {
 			}
 
 			// 텔로렛 구간
-			if(collider.gameObject.CompareTag("Telolet")) {
+			if(collider.gameObject.CompareTag(Global.TagTelolet)) {
 				if(slowMotionCoroutine != null) {
 					StopCoroutine(slowMotionCoroutine);
 				}

@@ -18,7 +18,7 @@ namespace Telolet {
 		{
 			Vector3 shake = Vector3.zero;
 			if(shakeTime > 0) {
-				shake = new Vector3(Random.Range(-0.2f, 0.2f), Random.Range(-0.2f, 0.2f));
+				shake = new Vector3(Random.Range(-Global.PlayerShakeMagnitude, Global.PlayerShakeMagnitude), Random.Range(-Global.PlayerShakeMagnitude, Global.PlayerShakeMagnitude));
 				shakeTime -= Time.deltaTime;
 			}
 
@@ -29,13 +29,13 @@ namespace Telolet {
 			if(player.isAccelerating) {
 				// Field of view eases to 80 while accelerating, 40 while braking, and otherwise
 				// back to 60. A wider view than 60 returns three times slower.
-				curvedCamera.FOV = Mathf.Lerp(curvedCamera.FOV, 80, Time.deltaTime * 3.0f);
+				curvedCamera.FOV = Mathf.Lerp(curvedCamera.FOV, Global.PlayerFOVAccelerate, Time.deltaTime * Global.PlayerFOVAccelerateFactor);
 			}
 			else if(player.isBraking) {
-				curvedCamera.FOV = Mathf.Lerp(curvedCamera.FOV, 40, Time.deltaTime * 3.0f);
+				curvedCamera.FOV = Mathf.Lerp(curvedCamera.FOV, Global.PlayerFOVBrake, Time.deltaTime * Global.PlayerFOVBrakeFactor);
 			}
 			else {
-				curvedCamera.FOV = Mathf.Lerp(curvedCamera.FOV, 60, curvedCamera.FOV < 60 ? Time.deltaTime : Time.deltaTime * 0.33f);
+				curvedCamera.FOV = Mathf.Lerp(curvedCamera.FOV, Global.PlayerFOVIdle, curvedCamera.FOV < Global.PlayerFOVIdle ? Time.deltaTime : Time.deltaTime * Global.PlayerFOVIdleFactor);
 			}
 		}
 
@@ -46,7 +46,7 @@ namespace Telolet {
 		public void ResetZ()
 		{
 			// Must shift by the same 3000 as ObjectController.ResetZ.
-			transform.position = new Vector3(transform.position.x, transform.position.y, transform.position.z - 3000.0f);
+			transform.position = new Vector3(transform.position.x, transform.position.y, transform.position.z - Global.PlayerMaxDepth);
 		}
 
 		/*************************************************************************
@@ -54,7 +54,7 @@ namespace Telolet {
 		 *************************************************************************/
 		public void Shake()
 		{
-			shakeTime = 0.2f;
+			shakeTime = Global.PlayerShakeDuration;
 		}
 	}
 }

@@ -27,7 +27,7 @@ namespace Telolet {
 		{
 			Vector3 player = controller.player.transform.position;
 			// Rises from 0.75 to 4.5 above the bus over its lifetime.
-			transform.position = new Vector3(player.x, 0.75f + ((startLifeTime - lifeTime) / startLifeTime) * 3.75f, player.z);
+			transform.position = new Vector3(player.x, Global.PopupCoinBaseY + ((startLifeTime - lifeTime) / startLifeTime) * Global.PopupCoinTargetY, player.z);
 
 			// 스케일 애니메이션 처리
 			if(phase == 0) {

@@ -26,7 +26,7 @@ namespace Telolet {
 
             // Staggers the first shout between 1 and 1.5 seconds so crowds do not all shout at
             // once.
-            this.shoutTime = Random.Range(1f, 1.5f);
+            this.shoutTime = Random.Range(Global.TeloletShoutMinTime, Global.TeloletShoutMaxTime);
         }
 
         public void Finished() {
@@ -41,7 +41,7 @@ namespace Telolet {
                     // soundTeloletShouts must hold at least one clip; the int overload of
                     // Random.Range excludes its upper bound.
                     audioSource.PlayOneShot(soundTeloletShouts[UnityEngine.Random.Range(0, soundTeloletShouts.Length)]);
-                    shoutTime = Random.Range(1f, 1.5f);
+                    shoutTime = Random.Range(Global.TeloletShoutMinTime, Global.TeloletShoutMaxTime);
                 }
             }
         }
