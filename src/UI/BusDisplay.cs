@@ -40,7 +40,7 @@ namespace Telolet.UI {
                 Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
                 if (Physics.Raycast(ray, out hit)) {
                     // Only hits on objects in the "Player" layer play the horn.
-                    if (LayerMask.LayerToName(hit.collider.gameObject.layer) == "Player") {
+                    if (LayerMask.LayerToName(hit.collider.gameObject.layer) == Global.LayerPlayer) {
                         audioSource.Stop();
                         audioSource.clip = bus.soundTelolet;
                         audioSource.Play();
@@ -61,10 +61,10 @@ namespace Telolet.UI {
 
                 // After release the bus keeps its current spin for 2 seconds before easing back to
                 // idle rotation.
-                touchedTime = 2f;
+                touchedTime = Global.BusDisplayIdleTime;
             } else if (touchedTime <= 0f) {
                 // Idle spin eases toward 1 rad/s around the Y axis.
-                display.angularVelocity = Vector3.Lerp(display.angularVelocity, new Vector3(0f, 1f, 0f), 0.05f);
+                display.angularVelocity = Vector3.Lerp(display.angularVelocity, new Vector3(0f, Global.BusDisplayIdleVelocity, 0f), 0.05f);
             } else {
                 touchedTime -= Time.deltaTime;
             }

@@ -31,7 +31,7 @@ namespace Telolet.UI {
         }
 
         public bool isCompleted {
-            get { return this.starCollected >= 3; }
+            get { return this.starCollected >= Global.PlayerFeverTeloletNeeded; }
         }
 
         void Awake() {
@@ -70,15 +70,15 @@ namespace Telolet.UI {
 
             yield return new WaitForSeconds(0.4f);
 
-            float targetValue = starCollected / 3f;
+            float targetValue = starCollected / Global.PlayerFeverTeloletNeeded;
             // Eases 10% per frame toward the target, then snaps once within 0.01.
             while (this.value < targetValue - 0.01f) {
-                this.value = Mathf.Lerp(this.value, starCollected / 3f, 0.1f);
+                this.value = Mathf.Lerp(this.value, starCollected / Global.PlayerFeverTeloletNeeded, 0.1f);
                 yield return null;
             }
             this.value = targetValue;
 
-            if (collected == 3) {
+            if (collected == Global.PlayerFeverTeloletNeeded) {
                 // The third star waits for the player to signal an upcoming fever before any sky
                 // change.
                 while (!controller.player.willFever) {
@@ -90,10 +90,10 @@ namespace Telolet.UI {
                 // Start fever everything
                 float t = 0f;
 
-                while (t < 1.833f && !controller.player.fever) {
+                while (t < Global.PlayerFeverCountdown && !controller.player.fever) {
                     // Divides by 0.833, so the colours reach full fever at about 0.83 s and hold
                     // until 1.833 s or until fever begins.
-                    float factor = Mathf.Min(1f, t / (1.833f - 1f));
+                    float factor = Mathf.Min(1f, t / (Global.PlayerFeverCountdown - Global.PlayerFeverEnterThreshold));
 
                     RenderSettings.skybox.color = Color.Lerp(Color.white, Global.FeverSkyColor, factor);
                     RenderSettings.ambientSkyColor = Color.Lerp(Global.NormalAmbient, Global.FeverAmbient, factor);
@@ -111,8 +111,8 @@ namespace Telolet.UI {
                 t = 0f;
 
                 // Back to normal
-                while (t < 1.833f) {
-                    float factor = Mathf.Min(1f, t / 1.833f);
+                while (t < Global.PlayerFeverCountdown) {
+                    float factor = Mathf.Min(1f, t / Global.PlayerFeverCountdown);
 
                     RenderSettings.skybox.color = Color.Lerp(Global.FeverSkyColor, Color.white, factor);
                     RenderSettings.ambientSkyColor = Color.Lerp(Global.FeverAmbient, Global.NormalAmbient, factor);

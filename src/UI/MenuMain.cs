@@ -20,7 +20,7 @@ namespace Telolet.UI {
         }
 
         public void ShowIAP() {
-            WindowManager.instance.ShowWindow("iap");
+            WindowManager.instance.ShowWindow(Global.WindowIAP);
         }
 
         public void ShowGPGS() {

@@ -115,7 +115,7 @@ namespace Telolet.UI {
             var gameFinished = SecurePlayerPrefs.GetInt("gameFinished");
             // An interstitial shows when the finished-game count is a multiple of 6, which
             // includes 0.
-            if (gameFinished % 6 == 0) {
+            if (gameFinished % Global.InterstitialIteration == 0) {
                 AdsManager.instance.ShowInterstitial();
             }
         }
@@ -137,7 +137,7 @@ namespace Telolet.UI {
             if (this.score < targetScore) {
                 // Counts up over about 60 frames with a step of at least 1; a tap jumps straight
                 // to the end.
-                this.score += Mathf.Max(1f, targetScore / 60f);
+                this.score += Mathf.Max(1f, targetScore / Global.ScoreCounterIteration);
                 if (Input.GetMouseButtonDown(0)) {
                     this.score = targetScore;
                 }
@@ -157,17 +157,17 @@ namespace Telolet.UI {
                     int lastTimestap = SecurePlayerPrefs.GetInt("rateTimestamp");
                     // Rating prompts need at least 10 finished games and one upgrade; rate 0 asks
                     // the first time, rate 1 asks again at most once a day.
-                    if (gameFinished >= 10 && upgraded) {
+                    if (gameFinished >= Global.RateUsMatchesNeeded && upgraded) {
                         if (alreadyRated == 0) {
-                            WindowManager.instance.ShowWindow("rate_us");
+                            WindowManager.instance.ShowWindow(Global.WindowRateUs);
                         } else if (alreadyRated == 1) {
                             long hash = System.DateTime.UtcNow.Ticks / System.TimeSpan.TicksPerSecond;
                             // Seconds since year 1 cut down to 32 bits; the 86400 check compares
                             // values computed the same way.
                             int timestamp = unchecked((int)(hash & 0xFFFFFFFFL));
 
-                            if (timestamp - lastTimestap >= 86400) {
-                                WindowManager.instance.ShowWindow("rate_us_2");
+                            if (timestamp - lastTimestap >= Global.RateUsLaterDuration) {
+                                WindowManager.instance.ShowWindow(Global.WindowRateUs2);
 
                                 SecurePlayerPrefs.SetInt("rateTimestamp", timestamp);
                             }
@@ -177,7 +177,7 @@ namespace Telolet.UI {
 
                 this.textScore.text = Mathf.RoundToInt(this.score).ToString();
                 // The counter click sounds at most every 0.05 seconds.
-                if (Time.time - lastCounterTime > 0.05f) {
+                if (Time.time - lastCounterTime > Global.ScoreCounterSoundDelay) {
                     AudioManager.instance.PlayClip(soundCounter);
                     lastCounterTime = Time.time;
                 }

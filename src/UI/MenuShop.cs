@@ -102,7 +102,7 @@ namespace Telolet.UI
 			// written right after and checked here first.
 			if (!SecurePlayerPrefs.HasKey("welcome")) {
 				WindowManager.instance.ShowWindow("welcome");
-				Global.instance.AddCoin(200);
+				Global.instance.AddCoin(Global.NewPlayerReward);
 				SecurePlayerPrefs.SetBool("welcome", true);
 			}
 		}
@@ -180,14 +180,14 @@ namespace Telolet.UI
 			columnUpgrade.gameObject.SetActive(unlocked && (buttonUpgradeEngine.gameObject.activeSelf || buttonUpgradeSteering.gameObject.activeSelf || buttonUpgradeSuspension.gameObject.activeSelf || buttonUpgradeChasis.gameObject.activeSelf));
 
 			// Bars are scaled against 20 points; a stat of 12 fills the bar to 0.6.
-			barEngine.value = (float)(bus.engine + Global.instance.GetUpgrade(bus.id, Global.UpgradeType.Engine))/20f;
-			barMaxEngine.value = (float)(bus.maxEngine) / 20f;
-			barSteering.value = (float)(bus.steering + Global.instance.GetUpgrade(bus.id, Global.UpgradeType.Steering)) / 20f;
-			barMaxSteering.value = (float)(bus.maxSteering) / 20f;
-			barSuspension.value = (float)(bus.suspension + Global.instance.GetUpgrade(bus.id, Global.UpgradeType.Suspension))/ 20f;
-			barMaxSuspension.value = (float)(bus.maxSuspension) / 20f;
-			barChasis.value = (float)(bus.chasis + Global.instance.GetUpgrade(bus.id, Global.UpgradeType.Chasis)) / 20f;
-			barMaxChasis.value = (float)(bus.maxChasis) / 20f;
+			barEngine.value = (float)(bus.engine + Global.instance.GetUpgrade(bus.id, Global.UpgradeType.Engine))/ Global.PlayerUpgradeMaxLevel;
+			barMaxEngine.value = (float)(bus.maxEngine) / Global.PlayerUpgradeMaxLevel;
+			barSteering.value = (float)(bus.steering + Global.instance.GetUpgrade(bus.id, Global.UpgradeType.Steering)) / Global.PlayerUpgradeMaxLevel;
+			barMaxSteering.value = (float)(bus.maxSteering) / Global.PlayerUpgradeMaxLevel;
+			barSuspension.value = (float)(bus.suspension + Global.instance.GetUpgrade(bus.id, Global.UpgradeType.Suspension))/ Global.PlayerUpgradeMaxLevel;
+			barMaxSuspension.value = (float)(bus.maxSuspension) / Global.PlayerUpgradeMaxLevel;
+			barChasis.value = (float)(bus.chasis + Global.instance.GetUpgrade(bus.id, Global.UpgradeType.Chasis)) / Global.PlayerUpgradeMaxLevel;
+			barMaxChasis.value = (float)(bus.maxChasis) / Global.PlayerUpgradeMaxLevel;
 		}
 
 		/* ---------- CALLBACKS ---------- */
@@ -207,12 +207,12 @@ namespace Telolet.UI
 				case Global.UnlockStatus.Unlocked:
 					// Reselects the bus so the buttons switch from unlock to play and share.
 					Select(selectedIndex);
-					((WindowAlert)WindowManager.instance.ShowWindow("alert")).SetContent("Unlock Bus", "You unlocked a new bus!");
+					((WindowAlert)WindowManager.instance.ShowWindow(Global.WindowAlert)).SetContent("Unlock Bus", "You unlocked a new bus!");
 
 					Five.Audio.AudioManager.instance.PlayClip(soundUnlock);
 					break;
 				case Global.UnlockStatus.NotEnoughCoin:
-					WindowManager.instance.ShowWindow("not_enough_coins");
+					WindowManager.instance.ShowWindow(Global.WindowNotEnoughCoins);
 					break;
 			}
 		}
@@ -222,14 +222,14 @@ namespace Telolet.UI
 			ShopData.Bus bus = Global.instance.shopData.GetBus(Global.instance.shopData.busList[selectedIndex]);
 
 			// Default used when the switch matches no case.
-			string windowId = "upgrade_engine";
+			string windowId = Global.WindowUpgradeEngine;
 
 			switch (type)
 			{
-				case Global.UpgradeType.Engine:		windowId = "upgrade_engine";		break;
-				case Global.UpgradeType.Steering:	windowId = "upgrade_steering";		break;
-				case Global.UpgradeType.Suspension:	windowId = "upgrade_suspension";	break;
-				case Global.UpgradeType.Chasis:		windowId = "upgrade_chasis";		break;
+				case Global.UpgradeType.Engine:		windowId = Global.WindowUpgradeEngine;		break;
+				case Global.UpgradeType.Steering:	windowId = Global.WindowUpgradeSteering;		break;
+				case Global.UpgradeType.Suspension:	windowId = Global.WindowUpgradeSuspension;	break;
+				case Global.UpgradeType.Chasis:		windowId = Global.WindowUpgradeChasis;		break;
 			}
 
 			((WindowUpgrade)WindowManager.instance.ShowWindow(windowId)).SetContent(bus.id, type);
@@ -262,7 +262,7 @@ namespace Telolet.UI
 
 		public void ShowIAP()
 		{
-			WindowManager.instance.ShowWindow("iap");
+			WindowManager.instance.ShowWindow(Global.WindowIAP);
 		}
 
 		public void Share()

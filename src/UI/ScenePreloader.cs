@@ -9,7 +9,7 @@ namespace Telolet.UI
 	{
 		void Start()
 		{
-			SceneLoader.instance.ChangeScene(1);
+			SceneLoader.instance.ChangeScene(Global.SceneMenu);
 		}
 	}
 }

@@ -24,9 +24,9 @@ namespace Telolet.UI
 
 				SecurePlayerPrefs.SetBool("facebook", true);
 
-				Global.instance.AddCoin(200);
+				Global.instance.AddCoin(Global.LikeFacebookReward);
 
-				((WindowAlert)WindowManager.instance.ShowWindow("alert")).SetContent("Thank You!", "You received " + 200 + " coins!");
+				((WindowAlert)WindowManager.instance.ShowWindow(Global.WindowAlert)).SetContent("Thank You!", "You received " + Global.LikeFacebookReward + " coins!");
 
 				facebook.interactable = false;
 				facebookClaimed.gameObject.SetActive(!facebook.interactable);

@@ -11,7 +11,7 @@ namespace Telolet.UI
 
 			// Liking stores 1 and opens the second rating popup.
 			SecurePlayerPrefs.SetInt("rate", 1);
-			WindowManager.instance.ShowWindow("rate_us_2");
+			WindowManager.instance.ShowWindow(Global.WindowRateUs2);
 			Close();
 		}
 
@@ -19,7 +19,7 @@ namespace Telolet.UI
 		{
 			Analytics.instance.LogEvent("Hate Game");
 
-			WindowManager.instance.ShowWindow("feedback");
+			WindowManager.instance.ShowWindow(Global.WindowFeedback);
 			// Disliking stores -1 and opens the feedback popup.
 			SecurePlayerPrefs.SetInt("rate", -1);
 			Close();

@@ -29,7 +29,7 @@ namespace Telolet.UI
 				case Global.UpgradeStatus.Success:
 					break;
 				case Global.UpgradeStatus.NotEnoughCoin:
-					WindowManager.instance.ShowWindow("not_enough_coins");
+					WindowManager.instance.ShowWindow(Global.WindowNotEnoughCoins);
 					break;
 			}
 
