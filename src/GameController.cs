@@ -661,9 +661,9 @@ namespace Telolet {
             {
                 int i = 0;
                 while(i < popupCoinController.count) {
-                    PopupCoin alert = popupCoinController.Get(i);
-                    if(!alert.gameObject.activeSelf) {
-                        popupCoinController.Recycle(alert);
+                    PopupCoin popupCoin = popupCoinController.Get(i);
+                    if(!popupCoin.gameObject.activeSelf) {
+                        popupCoinController.Recycle(popupCoin);
                     } else {
                         i++;
                     }
@@ -671,7 +671,7 @@ namespace Telolet {
             }
         }
 
-        void createShadowProjector(string id, Transform target, float size) {
+        void CreateShadowProjector(string id, Transform target, float size) {
             ShadowProjector sp = shadowProjectorController.New(id);
             sp.Recycle(target, size);
         }
@@ -680,9 +680,9 @@ namespace Telolet {
             {
                 int i = 0;
                 while(i < shadowProjectorController.count) {
-                    ShadowProjector alert = shadowProjectorController.Get(i);
-                    if(!alert.gameObject.activeSelf) {
-                        shadowProjectorController.Recycle(alert);
+                    ShadowProjector shadowProjector = shadowProjectorController.Get(i);
+                    if(!shadowProjector.gameObject.activeSelf) {
+                        shadowProjectorController.Recycle(shadowProjector);
                     } else {
                         i++;
                     }
@@ -930,8 +930,8 @@ namespace Telolet {
         }
 
         public void ShowPopupCoin(string id, float duration) {
-            PopupCoin alert = popupCoinController.New(id);
-            alert.Recycle(this, duration);
+            PopupCoin popupCoin = popupCoinController.New(id);
+            popupCoin.Recycle(this, duration);
         }
 
         public void ShowAlert(Vehicle vehicle) {

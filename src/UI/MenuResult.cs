@@ -154,19 +154,19 @@ namespace Telolet.UI {
                     var gameFinished = SecurePlayerPrefs.GetInt("gameFinished");
                     var upgraded = SecurePlayerPrefs.HasKey("upgradedOnce");
                     var alreadyRated = SecurePlayerPrefs.GetInt("rate");
-                    int lastTimestap = SecurePlayerPrefs.GetInt("rateTimestamp");
+                    int lastTimestamp = SecurePlayerPrefs.GetInt("rateTimestamp");
                     // Rating prompts need at least 10 finished games and one upgrade; rate 0 asks
                     // the first time, rate 1 asks again at most once a day.
                     if (gameFinished >= Global.RateUsMatchesNeeded && upgraded) {
                         if (alreadyRated == 0) {
                             WindowManager.instance.ShowWindow(Global.WindowRateUs);
                         } else if (alreadyRated == 1) {
-                            long hash = System.DateTime.UtcNow.Ticks / System.TimeSpan.TicksPerSecond;
+                            long seconds = System.DateTime.UtcNow.Ticks / System.TimeSpan.TicksPerSecond;
                             // Seconds since year 1 cut down to 32 bits; the 86400 check compares
                             // values computed the same way.
-                            int timestamp = unchecked((int)(hash & 0xFFFFFFFFL));
+                            int timestamp = unchecked((int)(seconds & 0xFFFFFFFFL));
 
-                            if (timestamp - lastTimestap >= Global.RateUsLaterDuration) {
+                            if (timestamp - lastTimestamp >= Global.RateUsLaterDuration) {
                                 WindowManager.instance.ShowWindow(Global.WindowRateUs2);
 
                                 SecurePlayerPrefs.SetInt("rateTimestamp", timestamp);
