@@ -34,8 +34,7 @@ namespace Telolet {
 			// 기술자에 기술된 프리팹에 따라 객체 풀 생성
 			if(descriptors != null) {
 				for(int i = 0; i < descriptors.Length; ++i) {
-					ObjectDescriptor<T> item = descriptors[i];
-					AddDescriptor(item);
+					AddDescriptor(descriptors[i]);
 				}
 			}
 		}
@@ -63,8 +62,7 @@ namespace Telolet {
 
 			pools.Add(key, new Pool<T>(
 				() => {
-					T t = GameObject.Instantiate(prefab) as T;
-					return t;
+					return GameObject.Instantiate(prefab);
 				},
 				(T t) => {
 					// On take-out the object is activated, parented to the container and added to
@@ -85,7 +83,7 @@ namespace Telolet {
 						GameObject.Destroy(t.gameObject);
 					}
 				},
-				(int)descriptor.initialCount));
+				descriptor.initialCount));
 			// The weight decides how often NewRandom picks this prefab relative to the other
 			// registered prefabs.
 			randomizer.AddItem(new Randomizer<string>.Item { data = key, weight = descriptor.weight });

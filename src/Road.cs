@@ -22,7 +22,7 @@ namespace Telolet {
             Color currentColor = currentTheme.groundColor;
 
             for (int i = 0; i < leftGrounds.Length; i++) {
-                Color targetColor = Color.Lerp(previousColor, currentColor, (float)i / (float)leftGrounds.Length);
+                Color targetColor = Color.Lerp(previousColor, currentColor, (float)i / leftGrounds.Length);
 
                 if (materials.ContainsKey(targetColor)) {
                     Material material = materials[targetColor];

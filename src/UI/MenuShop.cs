@@ -129,8 +129,8 @@ namespace Telolet.UI
 
 			textTelolet.text = Global.instance.GetRecord(bus.id, Global.RecordType.Telolet).ToString();
 			// Air time and wheelie records are stored in milliseconds; 2350 shows as "2.35s".
-			textAirTime.text = ((float)Global.instance.GetRecord(bus.id, Global.RecordType.AirTime) / 1000f).ToString("F2") + "s";
-			textSideWheelie.text = ((float)Global.instance.GetRecord(bus.id, Global.RecordType.SideWheelie) / 1000f).ToString("F2") + "s";
+			textAirTime.text = (Global.instance.GetRecord(bus.id, Global.RecordType.AirTime) / 1000f).ToString("F2") + "s";
+			textSideWheelie.text = (Global.instance.GetRecord(bus.id, Global.RecordType.SideWheelie) / 1000f).ToString("F2") + "s";
 			textCarCrashed.text = Global.instance.GetRecord(bus.id, Global.RecordType.CarCrashed).ToString();
 
 			// Every action button is hidden first so exactly one state's buttons end up visible.
@@ -180,14 +180,14 @@ namespace Telolet.UI
 			columnUpgrade.gameObject.SetActive(unlocked && (buttonUpgradeEngine.gameObject.activeSelf || buttonUpgradeSteering.gameObject.activeSelf || buttonUpgradeSuspension.gameObject.activeSelf || buttonUpgradeChasis.gameObject.activeSelf));
 
 			// Bars are scaled against 20 points; a stat of 12 fills the bar to 0.6.
-			barEngine.value = (float)(bus.engine + Global.instance.GetUpgrade(bus.id, Global.UpgradeType.Engine))/ Global.PlayerUpgradeMaxLevel;
-			barMaxEngine.value = (float)(bus.maxEngine) / Global.PlayerUpgradeMaxLevel;
-			barSteering.value = (float)(bus.steering + Global.instance.GetUpgrade(bus.id, Global.UpgradeType.Steering)) / Global.PlayerUpgradeMaxLevel;
-			barMaxSteering.value = (float)(bus.maxSteering) / Global.PlayerUpgradeMaxLevel;
-			barSuspension.value = (float)(bus.suspension + Global.instance.GetUpgrade(bus.id, Global.UpgradeType.Suspension))/ Global.PlayerUpgradeMaxLevel;
-			barMaxSuspension.value = (float)(bus.maxSuspension) / Global.PlayerUpgradeMaxLevel;
-			barChasis.value = (float)(bus.chasis + Global.instance.GetUpgrade(bus.id, Global.UpgradeType.Chasis)) / Global.PlayerUpgradeMaxLevel;
-			barMaxChasis.value = (float)(bus.maxChasis) / Global.PlayerUpgradeMaxLevel;
+			barEngine.value = (bus.engine + Global.instance.GetUpgrade(bus.id, Global.UpgradeType.Engine)) / Global.PlayerUpgradeMaxLevel;
+			barMaxEngine.value = bus.maxEngine / Global.PlayerUpgradeMaxLevel;
+			barSteering.value = (bus.steering + Global.instance.GetUpgrade(bus.id, Global.UpgradeType.Steering)) / Global.PlayerUpgradeMaxLevel;
+			barMaxSteering.value = bus.maxSteering / Global.PlayerUpgradeMaxLevel;
+			barSuspension.value = (bus.suspension + Global.instance.GetUpgrade(bus.id, Global.UpgradeType.Suspension)) / Global.PlayerUpgradeMaxLevel;
+			barMaxSuspension.value = bus.maxSuspension / Global.PlayerUpgradeMaxLevel;
+			barChasis.value = (bus.chasis + Global.instance.GetUpgrade(bus.id, Global.UpgradeType.Chasis)) / Global.PlayerUpgradeMaxLevel;
+			barMaxChasis.value = bus.maxChasis / Global.PlayerUpgradeMaxLevel;
 		}
 
 		/* ---------- CALLBACKS ---------- */
@@ -284,7 +284,7 @@ namespace Telolet.UI
 
 			//Get Image from screen
 			tex.ReadPixels(
-				new Rect(0f, 0f, (float)Screen.width, (float)Screen.height), 0, 0);
+				new Rect(0f, 0f, Screen.width, Screen.height), 0, 0);
 			tex.Apply();
 
 			//Convert to jpg

@@ -13,7 +13,7 @@ namespace Telolet.UI
 	/// </summary>
 	public class PanelTelolet : MonoBehaviour
 	{
-		private Pool<Image> pools;
+		private Pool<Image> pool;
 		public RectTransform guide;
 		public Image sign;
 
@@ -37,10 +37,9 @@ namespace Telolet.UI
 			// The pool starts with 5 images; getting one activates it under the guide and adds it
 			// to activeSigns, recycling removes it, so activeSigns index matches the sequence
 			// position.
-			pools = new Pool<Image>(
+			pool = new Pool<Image>(
 				delegate(){
-					Image item = Instantiate(sign) as Image;
-					return item;
+					return Instantiate(sign);
 				},
 				delegate(Image item){
 					item.gameObject.SetActive(true);
@@ -62,7 +61,7 @@ namespace Telolet.UI
 
 		private void OnDestroy()
 		{
-			pools.Dispose();
+			pool.Dispose();
 		}
 
 		private void OnDisable()
@@ -80,14 +79,14 @@ namespace Telolet.UI
 			// Each removed sign recycles the first active image, so the two lists empty together.
 			while (signs.Count > 0) {
 				signs.RemoveAt(0);
-				pools.Recycle(activeSigns[0]);
+				pool.Recycle(activeSigns[0]);
 			}
 		}
 
 		public void SetContent(TeloletArea area, List<int> signs)
 		{
 			for (int i = 0; i < signs.Count; i++) {
-				Image item = pools.Get();
+				Image item = pool.Get();
 				item.sprite = signSprites[signs[i]];
 				item.color = new Color(1f, 1f, 1f, 0.6f);
 			}

@@ -11,7 +11,7 @@ namespace Telolet.UI
 		/// </summary>
 		string EscapeString(string url)
 		{
-			return WWW.EscapeURL(url).Replace("+", "%20");;
+			return WWW.EscapeURL(url).Replace("+", "%20");
 		}
 
 		public void SendMail()

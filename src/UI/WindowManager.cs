@@ -52,7 +52,7 @@ namespace Telolet.UI
 				return activeWindowsDict[id];
 			}
 
-			WindowBase window = Instantiate(windowsDict[id]) as WindowBase;
+			WindowBase window = Instantiate(windowsDict[id]);
 			// Attaches to the first Canvas found in the scene.
 			window.transform.SetParent(FindObjectOfType<Canvas>().transform, false);
 
